@@ -1,0 +1,7 @@
+namespace Garlevik.Ars.Controller
+{
+    public enum AckStatus : byte
+    {
+        Success = 0
+    }
+}
