@@ -185,7 +185,7 @@ namespace ConfigAdvisor
 			r.ID                 = id;
 			r.CaiNetworkID       = netID;
 			r.CaiGroupNetworkID  = grpID;
-			name = (r.Type == RadioType.RADIO_WITH_ROUTE_ESPECIFIC) ? r.CaiIPAddress.ToString() : r.LocalIPAddress.ToString();
+			name = (r.Type == RadioType.UNKNOWN) ? r.CaiIPAddress.ToString() : r.LocalIPAddress.ToString();
 			r.DeviceName = name + " / " + r.ID;
 		}
 		
@@ -205,7 +205,7 @@ namespace ConfigAdvisor
 			newRadio.InfName = string.Empty;
 			
 			// to make sure that the CAI IP Address will be shown
-			newRadio.Type = RadioType.RADIO_WITH_ROUTE_ESPECIFIC;
+			newRadio.Type = RadioType.UNKNOWN;
 			
 			return newRadio;
 		}

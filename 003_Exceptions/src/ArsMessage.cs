@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Garlevik.Ars.Exceptions;
 using Garlevik.Udp;
-using Garlevik.Util;
 
 namespace Garlevik.Ars
 {
@@ -83,7 +82,7 @@ namespace Garlevik.Ars
         public virtual byte[] ToByteArray()
         {
             byte[] data = new byte[2 + this.Length]; /* +2 for two byte field (Length) that isn't included in the Length value itself. */
-            int offset = Util.Util.Write(this, data, 0, ByteOrder.BigEndian);
+            int offset = Util.Write(this, data, 0, ByteOrder.BigEndian, false);
             if (this.SecondHeader != 0)
             {
                 data[offset] = this.SecondHeader;
@@ -99,7 +98,7 @@ namespace Garlevik.Ars
         public static ArsMessage ReadFromByteArray(byte[] data)
         {
             ArsMessage msg = new ArsMessage();
-            int offset = Util.Util.Read(msg, data, 0, ByteOrder.BigEndian);
+            int offset = Util.Read(msg, data, 0, ByteOrder.BigEndian, false);
             // If there is more data left...
             if (offset < data.Length)
             {

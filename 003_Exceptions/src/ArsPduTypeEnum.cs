@@ -7,6 +7,7 @@ namespace Garlevik.Ars
         QueryAck = 63,
         RegistrationAckSuccess = 63,
         RegistrationAckFailure = 127,
-        Query = 116
+        Query = 116,
+        AuthenticationResponse = 2
     }
 }

@@ -434,7 +434,7 @@ namespace Garlevik
 
             x.OnConnect += new XcmpConnectionDelegate(delegate
             {
-                x.SendXcmpRadioStatusRequest(StatusCondition.RADIO_ID, ri.DeviceName, null);
+                x.SendXcmpRadioStatusRequest(StatusCondition.ReadRadioID, ri.DeviceName, null);
             });
 
             x.OnMessageReceived += new XcmpMessageReceived(delegate(XcmpMessage message, Object state)
@@ -442,16 +442,16 @@ namespace Garlevik
                 if (message is XcmpRadioStatusReply)
                 {
                     XcmpRadioStatusReply r = (XcmpRadioStatusReply)message;
-                    if (r.Condition == StatusCondition.RADIO_ID)
+                    if (r.Condition == StatusCondition.ReadRadioID)
                     {
                         ri.ID = r.RadioID;
-                        x.SendXcmpRadioStatusRequest(StatusCondition.SERIAL_NUMBER, ri.DeviceName, null);
+                        x.SendXcmpRadioStatusRequest(StatusCondition.ReadSerialNumber, ri.DeviceName, null);
                     }
-                    if (r.Condition == StatusCondition.SERIAL_NUMBER)
+                    if (r.Condition == StatusCondition.ReadSerialNumber)
                     {
                         ri.SerialNumber = r.SerialNumber;
                         localState = "RadioFWVersion";
-                        x.SendVerInfoRequest(VerInfoDeviceType.RADIO, 0, null,null);
+                        x.SendVerInfoRequest(VerInfoDeviceType.HostSoftware, 0, null,null);
                     }
                 }
                 else if (message is XcmpVersionInfoReply )
@@ -463,7 +463,7 @@ namespace Garlevik
                         if (gobAddress != 0)
                         {
                             localState = "GOBHWVersion";
-                            x.SendVerInfoRequest(VerInfoDeviceType.GOB, gobAddress, null, null);
+                            x.SendVerInfoRequest(VerInfoDeviceType.OptionBoardHardwareVersion, gobAddress, null, null);
                         }
                         else
                         {
@@ -478,7 +478,7 @@ namespace Garlevik
                     {
                         ProcessXcmpVerInfoReply(message, out gobHWVer);
                         localState = "GOBFWVersion";
-                        x.SendVerInfoRequest(VerInfoDeviceType.APP_FW_INFO, gobAddress, null, null);
+                        x.SendVerInfoRequest(VerInfoDeviceType.OptionBoardFirmwareVersion, gobAddress, null, null);
                     }
                     //GOB FW Version
                     else if (localState.ToString().Equals("GOBFWVersion"))
@@ -517,7 +517,7 @@ namespace Garlevik
             });
 
             x.Connect( ri.LocalIPAddress.ToString(),
-                "XNL_AUTH_KEY_PLACEHOLDER", "9E3779B9");
+                Environment.GetEnvironmentVariable("XNL_AUTH_KEY"), "9E3779B9");
             x.Join( 5000 );
             ri.GOBActiveApp = activeApp;
             ri.RadioFwVer = radioFwVer;
@@ -535,7 +535,7 @@ namespace Garlevik
         static void ProcessXcmpVerInfoReply(XcmpMessage message, out string value)
         {
             XcmpVersionInfoReply ver = (XcmpVersionInfoReply)message;
-            if (ver.Result == ResultCodes.CMDSUCCESSFUL)
+            if (ver.Result == ResultCodes.Success)
             {
                 value = ver.Value;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Text;
-using Garlevik.Util;
 
 namespace Garlevik.Tmp
 {
@@ -211,7 +210,7 @@ namespace Garlevik.Tmp
 		{
 			byte[] buff = new byte[2 + Length];
 			
-			int count = Util.Util.Write(this, buff, 0, ByteOrder.LittleEndian, false);
+			int count = Util.Write(this, buff, 0, ByteOrder.LittleEndian, false);
 			
 			if (SecondHeader != 0)
 			{
@@ -237,7 +236,7 @@ namespace Garlevik.Tmp
 		{
 			Message message = new Message();
 			
-			int count = Util.Util.Read(message, data, 0, ByteOrder.LittleEndian, false);
+			int count = Util.Read(message, data, 0, ByteOrder.LittleEndian, false);
 			
 			if ((message.FirstHeader & EXTENSION_MASK) != 0)
 			{

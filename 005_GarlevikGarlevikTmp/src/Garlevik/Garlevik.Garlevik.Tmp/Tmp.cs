@@ -3,7 +3,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Collections.Generic;
-using Garlevik.Util;
 
 namespace Garlevik.Tmp
 {
@@ -143,12 +142,12 @@ namespace Garlevik.Tmp
 
 		public void Send(int radioID, string text, AckDelegate callback, object state)
 		{
-			Send(Util.Util.GetIPAddress(_caiNetworkID, radioID), text, callback, state);
+			Send(Util.GetIPAddress(_caiNetworkID, radioID), text, callback, state);
 		}
 		
 		public void Send(int groupID, string text)
 		{
-			Send(Util.Util.GetIPAddress(_caiGroupNetworkID, groupID), text, null, null);
+			Send(Util.GetIPAddress(_caiGroupNetworkID, groupID), text, null, null);
 		}
 		
 		public void Connect(string localIPAddress, int port)

@@ -13,7 +13,8 @@ namespace Garlevik.Xcmp.Messages
         InterruptInProgress = 0x20,
         InterruptDenied = 0x21,
         InterruptUnable = 0x22,
-        InterruptChannelClear = 0x23
+        InterruptChannelClear = 0x23,
+        RELEASE = 0x30
     }
 
     /// <summary>
@@ -70,6 +71,7 @@ namespace Garlevik.Xcmp.Messages
     /// </summary>
     public enum GobFlashMessageType : byte
     {
+        FlashType_Null = 0,
         HEX_data = 1,
         Flash_Success = 2,
         Flash_Fail = 3,

@@ -115,7 +115,7 @@ namespace Garlevik.Xnl
 			}
 
 			byte[] buffer = new byte[message.MsgLength + 2];
-			Util.Write(message, buffer, 0, ByteOrder.NetworkOrder, true);
+			Util.Write(message, buffer, 0, ByteOrder.BigEndian, true);
 			_stream.Write(buffer, 0, buffer.Length);
             if (!_sentMessages.ContainsKey(message.TransactionId)
                 && !(message is Messages.XnlDataMsgAck))
@@ -250,8 +250,8 @@ namespace Garlevik.Xnl
 
 				uint[] encryptedSeed = new uint[2];
 				uint[] clearSeed = new uint[2];
-				clearSeed[0] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 0, ByteOrder.NetworkOrder, 4), 0);
-				clearSeed[1] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 4, ByteOrder.NetworkOrder, 4), 0);
+				clearSeed[0] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 0, ByteOrder.BigEndian, 4), 0);
+				clearSeed[1] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 4, ByteOrder.BigEndian, 4), 0);
 				Util.Decipher(clearSeed, ref encryptedSeed, _authKey, _delta);
 				if (_encryptedSeed[0] != encryptedSeed[0] || _encryptedSeed[1] != encryptedSeed[1])
 				{
@@ -320,7 +320,7 @@ namespace Garlevik.Xnl
 				}
 				bytesRead += count;
 			}
-			Util.Read(message, buffer, 0, ByteOrder.NetworkOrder, false);
+			Util.Read(message, buffer, 0, ByteOrder.BigEndian, false);
 
 			Message newMessage = null;
 			switch ((XnlOpcode)message.XnlOpcode)
@@ -361,7 +361,7 @@ namespace Garlevik.Xnl
 			if (newMessage != null)
 			{
 				newMessage.Copy(message);
-				Util.Read(newMessage, buffer, 0, ByteOrder.NetworkOrder, false);
+				Util.Read(newMessage, buffer, 0, ByteOrder.BigEndian, false);
 			}
 
 			return newMessage;

@@ -117,7 +117,7 @@ namespace ConfigAdvisor
 					
 					Gdk.Pixbuf icon = null;
 					bool hasRoute = route.RouteAddedForRadio(r);
-					if(r.Type == RadioType.Portable) 
+					if(r.Type == RadioType.PORTABLE) 
 					{
 						if(hasRoute) 
 						{
@@ -139,7 +139,7 @@ namespace ConfigAdvisor
 							icon = Resources.LoadIcon("mobile.png");							
 						}
 					}
-					store.AppendValues(r.DeviceName, r, icon, r.Type == RadioType.Portable? true : false);					
+					store.AppendValues(r.DeviceName, r, icon, r.Type == RadioType.PORTABLE? true : false);					
 				}
 			}
 			catch(Exception)
@@ -167,7 +167,7 @@ namespace ConfigAdvisor
 						break;
 					}
 				}
-				if(!hasRadio && r != null && r.Type != RadioType.Unknown)
+				if(!hasRadio && r != null && r.Type != RadioType.UNKNOWN)
 				{
 					store.Remove(ref iter);
 				}
@@ -408,7 +408,7 @@ namespace ConfigAdvisor
 				FillEntries(r, entryRadioID, entryNetID, entryGrpNetID, entryRadioName, entryCaiIP, entryNetIP, entryService, entryRadioType); 
 				if(r.ID != 0)
 				{
-					bool invalid = r.Type == RadioType.Unknown;
+					bool invalid = r.Type == RadioType.UNKNOWN;
 					bool hasRoute = route.RouteAddedForRadio(r);
 					UpdateButtonAddRoute(hasRoute);
 					if(invalid) 
@@ -572,7 +572,7 @@ namespace ConfigAdvisor
 				FillEntries(r, entryRadioID1, entryNetID1, entryGrpNetID1, entryRadioName1, entryCaiIP1, entryNetIP1, entryService1, entryRadioType1); 
 				if(r.ID != 0)
 				{
-					bool remote = (r.Type == RadioType.Unknown);
+					bool remote = (r.Type == RadioType.UNKNOWN);
 					bool hasRoute = r.RouteAdded;
 					this.buttonPing.Sensitive = remote ? false : true;
 					this.buttonPingRemote.Sensitive = remote ? true : false;
@@ -636,17 +636,17 @@ namespace ConfigAdvisor
 				grpNetID.Text = r.CaiGroupNetworkID.ToString();
 				switch((int)r.Type) 
 				{
-					case (int)RadioType.Unknown:
-						radioType.Text = RadioType.Unknown.ToString();
+					case (int)RadioType.UNKNOWN:
+						radioType.Text = RadioType.UNKNOWN.ToString();
 						break;
-					case (int)RadioType.Portable:
-						radioType.Text = RadioType.Portable.ToString();
+					case (int)RadioType.PORTABLE:
+						radioType.Text = RadioType.PORTABLE.ToString();
 						break;
-					case (int)RadioType.Mobile:
-						radioType.Text = RadioType.Mobile.ToString();
+					case (int)RadioType.MOBILE:
+						radioType.Text = RadioType.MOBILE.ToString();
 						break;
-					case (int)RadioType.Template:
-						radioType.Text = RadioType.Template.ToString();
+					case (int)RadioType.REPEATER:
+						radioType.Text = RadioType.REPEATER.ToString();
 						break;
 				}
 				radioName.Text = r.DeviceName;
@@ -676,7 +676,7 @@ namespace ConfigAdvisor
             RadioInfo r = rcRemote.GetSelectedRadio(iconviewRemoteRadios);
             if(r != null) 
             {
-                if(r.Type == RadioType.Unknown)
+                if(r.Type == RadioType.UNKNOWN)
                 {
 					try 
 					{
@@ -1114,7 +1114,7 @@ namespace ConfigAdvisor
 					bool hasRoute = route.RouteAddedForRadio(r);
 					if(hasRoute) 
 					{
-						if(r.Type == RadioType.Portable) 
+						if(r.Type == RadioType.PORTABLE) 
 						{
 							icon = Resources.LoadIcon("radio_portable_route.png");							
 						}
@@ -1127,7 +1127,7 @@ namespace ConfigAdvisor
 					}
 					else                     
 					{
-						if(r.Type == RadioType.Portable) 
+						if(r.Type == RadioType.PORTABLE) 
 						{
 							icon = Resources.LoadIcon("portable.png");							
 						}
@@ -1167,7 +1167,7 @@ namespace ConfigAdvisor
 			foreach(RadioInfo r in radios) 
 			{
 				Gdk.Pixbuf icon = null;
-				if(r.Type == RadioType.Portable) 
+				if(r.Type == RadioType.PORTABLE) 
 				{
 					store = storeLocal;
 					if(r.RouteAdded) 
@@ -1179,7 +1179,7 @@ namespace ConfigAdvisor
 						icon = Resources.LoadIcon("portable.png");
 					}
 				}
-				else if(r.Type == RadioType.Mobile) 
+				else if(r.Type == RadioType.MOBILE) 
 				{
 					store = storeLocal;
 					if(r.RouteAdded) 
@@ -1191,7 +1191,7 @@ namespace ConfigAdvisor
 						icon = Resources.LoadIcon("mobile.png");
 					}
 				}
-				else if(r.Type == RadioType.Unknown) 
+				else if(r.Type == RadioType.UNKNOWN) 
 				{
 					store = storeRemote;
 					icon = Resources.LoadIcon("portable.png");

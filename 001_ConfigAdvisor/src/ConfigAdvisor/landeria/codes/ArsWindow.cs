@@ -391,7 +391,7 @@ namespace ConfigAdvisor
             switch (message.PduType)
             {
                 // Linux as been modified using controls from Gtk#
-                case Garlevik.Ars.ArsPduTypeEnum.RegistrationResponse:
+                case Garlevik.Ars.ArsPduTypeEnum.Registration:
                 case Garlevik.Ars.ArsPduTypeEnum.AuthenticationResponse:
                     if (message.Payload == null || message.Payload.Length < 1)
                         break;

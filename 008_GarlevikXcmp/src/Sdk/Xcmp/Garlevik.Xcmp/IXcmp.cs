@@ -2,7 +2,6 @@ using System;
 
 using Garlevik.Xnl;
 using Garlevik.Xnl.Messages;
-using Garlevik.Util;
 using Garlevik.Xcmp.Messages;
 
 
@@ -307,7 +306,9 @@ namespace Garlevik.Xcmp.Messages
         SingleUnbufferedDataUnit = 4,
         ImmediateUnbufferedDataUnit = 6,
         DataSessionStart = 0x10,
-        DataSessionEnd = 0x11
+        DataSessionEnd = 0x11,
+        GOB_GET_STATUS = 0x20,
+        OB_ACTIVE_REQUEST = 0x21
     }
 
     /// <summary>
@@ -320,6 +321,8 @@ namespace Garlevik.Xcmp.Messages
         TP = 0x30,
         RawData = 0x50,
         DmrMessageData = 0x80,
+        SEND_GOB_STATUS = 0x60,
+        CLOSE_COMMS_SESSION = 0x61,
         None = 0xFF
     }
 

@@ -1666,3 +1666,27 @@ namespace ConfigAdvisor
 		}
 	}
 }
+
+namespace Stetic
+{
+	internal class Gui
+	{
+		private static bool initialized;
+
+		internal static void Initialize (Gtk.Widget iconRenderer)
+		{
+			if (!Stetic.Gui.initialized) {
+				Stetic.Gui.initialized = true;
+				Gtk.Window.DefaultIconList = new Gdk.Pixbuf[] { ConfigAdvisor.Resources.LoadIcon (ConfigAdvisor.Resources.IMG_RADIO_ICO) };
+			}
+		}
+	}
+
+	internal class IconLoader
+	{
+		public static Gdk.Pixbuf LoadIcon (Gtk.Widget widget, string name, Gtk.IconSize size)
+		{
+			return widget.RenderIcon (name, size, null);
+		}
+	}
+}
