@@ -2,7 +2,7 @@ using System;
 using Garlevik.Tmp;
 using Xunit;
 
-namespace ConfigAdvisor.Tests
+namespace Tests
 {
     // Util.Write/Read through a real message: 005's TMP text message as it crosses the air.
     public class TmpMessageTests

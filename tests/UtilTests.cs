@@ -2,7 +2,7 @@ using System.Net;
 using Garlevik;
 using Xunit;
 
-namespace ConfigAdvisor.Tests
+namespace Tests
 {
     // The input rules of 007's Util that the wizard's entries and routes rest on.
     public class UtilTests
