@@ -117,6 +117,7 @@ namespace Garlevik.Xcmp
             _states[(ushort) (message.XcmpOpcode & 0x0FFF)] = state;
 
             XnlDataMessage xnlMessage = new XnlDataMessage();
+            xnlMessage.XnlOpcode = (ushort) Xnl.XnlOpcode.XnlDataMsg;
             xnlMessage.ProtocolId = 1;
             xnlMessage.DestinationAddr = destination;
             xnlMessage.Payload = payload;
