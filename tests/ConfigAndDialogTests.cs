@@ -46,6 +46,14 @@ namespace Tests
         }
 
         [Fact]
+        public void MainWindowBuildsWithItsImagesAndHelpers()
+        {
+            MainWindow window = new MainWindow();
+            Assert.Equal("Config Advisor", window.Title);
+            window.Destroy();
+        }
+
+        [Fact]
         public void SavedConfigurationReadsBackWithEveryAttribute()
         {
             RadioInfo local = new RadioInfo();
