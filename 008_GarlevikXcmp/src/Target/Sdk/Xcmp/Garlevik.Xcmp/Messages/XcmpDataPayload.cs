@@ -2,7 +2,6 @@ namespace Garlevik.Xcmp.Messages
 {
     public class XcmpDataPayload
     {
-        private ushort _payloadLength;
         private byte[] _payload = new byte[0];
 
         [StructField(Order = 1)]
@@ -13,11 +12,10 @@ namespace Garlevik.Xcmp.Messages
         {
             get
             {
-                return _payloadLength;
+                return (ushort) _payload.Length;
             }
             set
             {
-                _payloadLength = value;
                 _payload = new byte[value];
             }
         }
@@ -32,7 +30,6 @@ namespace Garlevik.Xcmp.Messages
             set
             {
                 _payload = value;
-                _payloadLength = (ushort) value.Length;
             }
         }
 
