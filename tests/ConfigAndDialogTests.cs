@@ -96,6 +96,41 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadingAConfigurationWithNoOrDuplicatedLocalRadiosShowsTheError()
+        {
+            RadioInfo first = new RadioInfo();
+            first.Type = RadioType.PORTABLE;
+            first.ID = 101;
+            first.CaiNetworkID = 12;
+            first.DeviceName = "192.168.101.1 / 101";
+            RadioInfo second = new RadioInfo();
+            second.Type = RadioType.MOBILE;
+            second.ID = 101;
+            second.CaiNetworkID = 12;
+            second.DeviceName = "192.168.102.1 / 101";
+            RadioInfo remote = new RadioController(Store(), 1).NewRadio(7, 12, 225, "Radio 1");
+            string noLocal = Path.GetTempFileName();
+            string duplicated = Path.GetTempFileName();
+            RadioController.SaveConfig(noLocal, Store(), Store(remote));
+            RadioController.SaveConfig(duplicated, Store(first, second), Store());
+
+            foreach (string[] load in new[] { new[] { noLocal, "[Could not find local radios]" }, new[] { duplicated, "[Duplicated radios found]" } })
+            {
+                MainWindow window = new MainWindow();
+                Find<Gtk.RadioButton>(window, "radiobuttonLoadConfig").Active = true;
+                Find<Gtk.FileChooserButton>(window, "buttonLoadConfig").SetFilename(load[0]);
+                Find<Gtk.Button>(window, "buttonNext1").Click();
+
+                Gtk.Label error = Find<Gtk.Label>(window, "labelErrorMainScreen");
+                Assert.Equal(0, Find<Gtk.Notebook>(window, "notebookWizard").CurrentPage);
+                Assert.True(error.Visible);
+                Assert.Equal(load[1], error.Text);
+                Assert.True(Find<Gtk.EventBox>(window, "eventboxErrorMainScreen").Visible);
+                window.Destroy();
+            }
+        }
+
+        [Fact]
         public void MalformedConfigurationThrows()
         {
             string file = Path.GetTempFileName();

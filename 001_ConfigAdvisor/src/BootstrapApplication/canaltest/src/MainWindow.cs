@@ -1045,8 +1045,8 @@ namespace ConfigAdvisor
                     iconviewRadios1.UnselectAll();
                     SetIconView(iconviewRemoteRadios, storeRemote);
                     iconviewRemoteRadios.UnselectAll();
-                    notebookWizard.CurrentPage += 2;
                     this.labelErrorMainScreen.Visible = false;
+                    notebookWizard.CurrentPage += 2;
                 }
                 catch(Exception) 
                 {
