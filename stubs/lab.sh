@@ -3,7 +3,8 @@
 # in network namespaces of its own (nothing reaches outside) and runs a command there, by default the wizard
 # from its build folder. All it starts ends with the command.
 #   PC (the command runs here): NICs radio1 192.168.101.2/24 and radio2 192.168.102.2/24, each with a default
-#     route via its radio; the PC's CAI receiver addresses 13.0.0.101 and 13.0.0.102 on lo.
+#     route via its radio; the PC's CAI receiver addresses 13.0.0.101 and 13.0.0.102 on lo. What the PC sends
+#     to 13.0.0.0/8 follows the main table (so the wizard's routes) out through a radio, not straight to lo.
 #   Radios: 192.168.101.1 (radio 101, portable) and 192.168.102.1 (radio 102, mobile); over the air the remote
 #     radios 7 and 9 (12.0.0.7, 12.0.0.9; their PCs 13.0.0.7, 13.0.0.9); talkgroup 225.0.0.5.
 #   WMI_STUB_DIR (stubs/wmi), XNL_AUTH_KEY (the radios' lab key, unless the caller sets another for the
@@ -26,6 +27,9 @@ sleep 0.2
 ip link set lo up
 ip addr add 13.0.0.101/32 dev lo
 ip addr add 13.0.0.102/32 dev lo
+ip rule add pref 100 lookup local
+ip rule del pref 0
+ip rule add pref 10 iif lo to 13.0.0.0/8 lookup main
 $radios_ns ip link set lo up
 for n in 1 2; do
     ip link add radio$n type veth peer name air$n
@@ -36,6 +40,7 @@ for n in 1 2; do
     $radios_ns ip addr add 192.168.10$n.1/24 dev air$n
     $radios_ns ip link set air$n up
 done
+sysctl -qw net.ipv4.conf.radio1.accept_local=1 net.ipv4.conf.radio2.accept_local=1
 for a in 12.0.0.101 12.0.0.102 12.0.0.7 12.0.0.9 13.0.0.7 13.0.0.9; do
     $radios_ns ip addr add $a/32 dev lo
 done
