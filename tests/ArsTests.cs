@@ -43,8 +43,11 @@ namespace Tests
                     ArsController.Instance.SendQuery(7, 127);
 
                     IPEndPoint pc = null;
-                    ArsMessage query = ArsMessage.ReadFromByteArray(radio.Receive(ref pc));
+                    byte[] sent = radio.Receive(ref pc);
+                    Assert.Equal(new byte[] { 0, 1, (byte) ArsPduTypeEnum.Query }, sent);
+                    ArsMessage query = ArsMessage.ReadFromByteArray(sent);
                     Assert.Equal((byte) ArsPduTypeEnum.Query, query.FirstHeader);
+                    Assert.Equal(ArsPduTypeEnum.Query, query.PduType);
 
                     ArsMessage registration = new ArsMessage(ArsPduTypeEnum.Registration, false);
                     registration.Payload = new byte[] { 1, (byte) '7' };
@@ -86,17 +89,27 @@ namespace Tests
         [Fact]
         public void ExtensionByteIsReadOnlyWhenTheFirstHeaderFlagsIt()
         {
-            ArsMessage extended = new ArsMessage((ArsPduTypeEnum) 0x80, false);
+            ArsMessage extended = new ArsMessage(ArsPduTypeEnum.Registration, false);
             extended.SecondHeader = 0x12;
             extended.Payload = new byte[] { 1, (byte) '9' };
-            ArsMessage read = ArsMessage.ReadFromByteArray(extended.ToByteArray());
+            byte[] data = extended.ToByteArray();
+            Assert.Equal(new byte[] { 0, 4, 0x80, 0x12, 1, (byte) '9' }, data);
+            ArsMessage read = ArsMessage.ReadFromByteArray(data);
             Assert.Equal(ArsPduTypeEnum.Registration, read.PduType);
             Assert.Equal(0x12, read.SecondHeader);
-            Assert.Equal(new byte[] { 1, (byte) '9' }, new byte[] { read.Payload[0], read.Payload[1] });
+            Assert.Equal(new byte[] { 1, (byte) '9' }, read.Payload);
 
             read = ArsMessage.ReadFromByteArray(new byte[] { 0, 3, 0x00, 1, (byte) '9' });
             Assert.Equal(0, read.SecondHeader);
             Assert.Equal(new byte[] { 1, (byte) '9' }, read.Payload);
+        }
+
+        [Fact]
+        public void TypesAboveFifteenAndTheControlFlagSurviveTheHeader()
+        {
+            ArsMessage read = ArsMessage.ReadFromByteArray(new ArsMessage(ArsPduTypeEnum.DeRegistration, false).ToByteArray());
+            Assert.Equal(ArsPduTypeEnum.DeRegistration, read.PduType);
+            Assert.Equal(0x10, new ArsMessage(ArsPduTypeEnum.Registration, true).FirstHeader);
         }
     }
 }

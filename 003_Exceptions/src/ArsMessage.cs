@@ -21,7 +21,7 @@ namespace Garlevik.Ars
         public virtual UInt16 Length
         {
             get { 
-                int len = 3;
+                int len = 1;
                 if (this.SecondHeader != 0) { len++; }                
                 if (this.Payload != null) { len += this.Payload.Length; }
                 return ((UInt16)len); 
@@ -39,7 +39,7 @@ namespace Garlevik.Ars
         public byte[] Payload { get; set; }
         public ArsPduTypeEnum PduType
         {
-            get { return (ArsPduTypeEnum)(byte)(this.FirstHeader & PDU_TYPE_MASK); }
+            get { return (ArsPduTypeEnum)(byte)(this.FirstHeader & ~EXTENSION_MASK); }
         }
         public byte SecondHeader { get; set; }
 
@@ -73,6 +73,7 @@ namespace Garlevik.Ars
         public ArsMessage(ArsPduTypeEnum type, bool Control)
         {
             this.FirstHeader = (byte)type;
+            if (Control) { this.FirstHeader |= CONTROL_MASK; }
         }
 
         /// <summary>
@@ -85,6 +86,7 @@ namespace Garlevik.Ars
             int offset = Util.Write(this, data, 0, ByteOrder.BigEndian, false);
             if (this.SecondHeader != 0)
             {
+                data[offset - 1] |= EXTENSION_MASK; /* the first header says a second one follows */
                 data[offset] = this.SecondHeader;
                 offset++;
             }

@@ -42,7 +42,7 @@ namespace Garlevik.Udp
         /// </summary>
         public bool IsConnected
         {
-            get { return _udpSocket != null && _udpSocket.Client.Connected; }
+            get { return Client != null && Client.Connected; }
         }
         public Socket Client
         {
@@ -78,7 +78,7 @@ namespace Garlevik.Udp
 
                 OnResponseReceived = callback;
                 _ipEndPoint = new IPEndPoint(IPAddress.Parse(ip), port);
-                _udpSocket = new UdpClient(_ipEndPoint);
+                _udpSocket = establishConn ? new UdpClient() : new UdpClient(_ipEndPoint);
                 if (establishConn)
                 {
                     _udpSocket.Connect(_ipEndPoint);
@@ -195,10 +195,10 @@ namespace Garlevik.Udp
                     _udpSocket.BeginReceive(new AsyncCallback(ReceiveDataCallback), null);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
+                // The socket was closed or failed: receiving ends, and IsConnected says so
                 _udpSocket = null;
-                throw e;
             }
         }
     }
