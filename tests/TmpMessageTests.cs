@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Garlevik.Tmp;
 using Xunit;
 
@@ -9,11 +10,13 @@ namespace Tests
     // Util.Write/Read through a real message: 005's TMP text message as it crosses the air.
     public class TmpMessageTests
     {
-        [Fact]
-        public void TextMessageReadsBackWithItsSequenceNumberAndAckRequest()
+        [Theory]
+        [InlineData(0x45)]
+        [InlineData(0x40)]
+        public void TextMessageReadsBackWithItsSequenceNumberAndAckRequest(byte sequenceNumber)
         {
             Message sent = new Message(PduTypeEnum.Message, false);
-            sent.SequenceNumber = 0x45;
+            sent.SequenceNumber = sequenceNumber;
             sent.RequestAck = true;
             sent.MessageText = "hello 7";
 
@@ -23,7 +26,7 @@ namespace Tests
             Assert.Equal(data.Length - 2, read.Length);
             Assert.Equal(PduTypeEnum.Message, read.PduType);
             Assert.True(read.RequestAck);
-            Assert.Equal(0x45, read.SequenceNumber);
+            Assert.Equal(sequenceNumber, read.SequenceNumber);
             Assert.Equal("hello 7", read.MessageText);
         }
 
@@ -55,6 +58,45 @@ namespace Tests
                     tmp.Disconnect();
                 }
             }
+        }
+
+        [Fact]
+        public void TmpGoesOnReceivingAfterAHandlerFails()
+        {
+            int port;
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                port = ((IPEndPoint) probe.Client.LocalEndPoint).Port;
+            }
+            Tmp tmp = new Tmp(127, 225);
+            int received = 0;
+            ManualResetEvent second = new ManualResetEvent(false);
+            tmp.OnMessageReceived += delegate(Message message, object state)
+            {
+                if (Interlocked.Increment(ref received) == 1)
+                {
+                    throw new InvalidOperationException("handler failed");
+                }
+                second.Set();
+            };
+            tmp.Connect("127.0.0.1", port);
+            try
+            {
+                using (UdpClient radio = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.7"), 0)))
+                {
+                    Message sent = new Message(PduTypeEnum.Message, false);
+                    sent.MessageText = "hello";
+                    byte[] data = sent.ToByteArray();
+                    radio.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    radio.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    Assert.True(second.WaitOne(5000));
+                }
+            }
+            finally
+            {
+                tmp.Disconnect();
+            }
+            tmp.Join();
         }
 
         [Fact]

@@ -121,6 +121,7 @@ namespace Garlevik.Tmp
 				if (this.ThirdHeader != 0)
 				{
 					this.SecondHeader |= EXTENSION_MASK;
+					this.FirstHeader |= EXTENSION_MASK;
 					
 					if (this.PduType == PduTypeEnum.Message)
 					{

@@ -78,19 +78,23 @@ namespace Garlevik.Tmp
 		
 		void ReceiverThread()
 		{
+			UdpClient udp = _udp;
 			while(true)
 			{
 				IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, 0);
 				
 				try
 				{
-					byte[] data = _udp.Receive(ref endpoint);
+					byte[] data = udp.Receive(ref endpoint);
 					ProcessMessage(data, endpoint);
 				}
 				catch
 				{
-					// We are closing the receiver thread
-					return;
+					// We are closing the receiver thread; any other error leaves it receiving
+					if (udp != _udp)
+					{
+						return;
+					}
 				}
 			}
 		}
