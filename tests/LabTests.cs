@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using ConfigAdvisor;
@@ -7,6 +8,8 @@ using Garlevik;
 using Garlevik.Xcmp;
 using Garlevik.Xcmp.Messages;
 using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
@@ -68,6 +71,25 @@ namespace Tests
             Assert.Equal("192.168.101.1 / 101", radios[0].DeviceName);
             Assert.Equal(IPAddress.Parse("192.168.102.2"), radios[1].PeripheralIPAddress);
             Assert.Equal("SN102B0002", radios[1].SerialNumber);
+        }
+
+        [Fact]
+        public void RadiosOfOneModelSharingAFriendlyNameDoNotStopTheSearch()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "wmi-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "Win32_PnPEntity.tsv"), "PNPDeviceID\tName\tService\n" +
+                "USB\\VID_0CAD&PID_1020\\6&1&0&1\tradio1\tgarlevikusb\nUSB\\VID_0CAD&PID_1020\\6&2&0&2\tradio1\tgarlevikusb\n");
+            string stubDir = Environment.GetEnvironmentVariable("WMI_STUB_DIR");
+            Environment.SetEnvironmentVariable("WMI_STUB_DIR", dir);
+            try
+            {
+                Assert.Equal(new[] { 101 }, RadioInfo.GetRadioInfo().Select(r => r.ID).ToArray());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WMI_STUB_DIR", stubDir);
+            }
         }
 
         [Fact]

@@ -39,6 +39,8 @@ namespace Tests
         [InlineData("16776416", "1677641")]
         [InlineData("0", "")]
         [InlineData("99999999999", "9999999999")]
+        [InlineData("1a", "1")]
+        [InlineData("-", "")]
         public void ValidIDKeepsRadioIDsInRange(string typed, string kept)
         {
             Assert.Equal(kept, Util.ValidID(typed));
@@ -54,6 +56,8 @@ namespace Tests
             Assert.Equal("225", Util.ValidGrpNetID("225"));
             Assert.Equal("22", Util.ValidGrpNetID("224"));
             Assert.Equal("24", Util.ValidGrpNetID("240"));
+            Assert.Equal("1", Util.ValidNetID("1a"));
+            Assert.Equal("22", Util.ValidGrpNetID("22a"));
         }
 
         [Theory]
@@ -62,6 +66,7 @@ namespace Tests
         [InlineData("239", "239")]
         [InlineData("224", "22")]
         [InlineData("3", "")]
+        [InlineData("2a", "2")]
         public void ValidPartialGrpNetIDAcceptsPrefixesOfGroupNetworks(string typed, string kept)
         {
             Assert.Equal(kept, Util.ValidPartialGrpNetID(typed));

@@ -627,7 +627,7 @@ namespace Garlevik
                     }
                 }
 
-                _usbGroup.Add(ri.DeviceName, ri);
+                _usbGroup[ri.DeviceName] = ri;
             }
             return _usbGroup;
         }

@@ -468,7 +468,7 @@ namespace Garlevik
                         s = s.Substring(0, val.Length - 1);
                     }
                 }
-                catch (OverflowException)
+                catch (Exception)
                 {
                     s = s.Substring(0, val.Length - 1);
                 }
@@ -490,7 +490,7 @@ namespace Garlevik
                         s = s.Substring(0, val.Length - 1);
                     }
                 }
-                catch (OverflowException)
+                catch (Exception)
                 {
                     s = s.Substring(0, val.Length - 1);
                 }
@@ -512,7 +512,7 @@ namespace Garlevik
                         s = s.Substring(0, val.Length - 1);
                     }
                 }
-                catch (OverflowException)
+                catch (Exception)
                 {
                     s = s.Substring(0, val.Length - 1);
                 }
@@ -536,7 +536,7 @@ namespace Garlevik
                         s = s.Substring(0, val.Length - 1);
                     }
                 }
-                catch (OverflowException)
+                catch (Exception)
                 {
                     s = s.Substring(0, val.Length - 1);
                 }

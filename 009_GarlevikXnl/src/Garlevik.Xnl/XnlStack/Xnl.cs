@@ -97,35 +97,38 @@ namespace Garlevik.Xnl
 
 		public void Send(Messages.XnlMessage message, MessageSendStatusDelegate callback)
 		{
-			message.SourceAddr = _xnlAddress;
-
-			if (message.DestinationAddr == 0)
-				message.DestinationAddr = _master;
-
-			if (message.TransactionId == 0 && !_sentMessages.ContainsKey(message.TransactionId)
-					&& _state == XnlState.Connected
-					&& !(message is Messages.XnlDataMsgAck) && !(message is Messages.XnlDeviceMasterQuery))
+			lock (_sentMessages)
 			{
-				message.TransactionId = NextTransactionId();
-				
-				if (message is Messages.XnlDataMessage)
+				message.SourceAddr = _xnlAddress;
+
+				if (message.DestinationAddr == 0)
+					message.DestinationAddr = _master;
+
+				if (message.TransactionId == 0 && !_sentMessages.ContainsKey(message.TransactionId)
+						&& _state == XnlState.Connected
+						&& !(message is Messages.XnlDataMsgAck) && !(message is Messages.XnlDeviceMasterQuery))
 				{
-						message.XnlFlag = NextXnlFlags();
+					message.TransactionId = NextTransactionId();
+				
+					if (message is Messages.XnlDataMessage)
+					{
+							message.XnlFlag = NextXnlFlags();
+					}
 				}
+
+				byte[] buffer = new byte[message.MsgLength + 2];
+				Util.Write(message, buffer, 0, ByteOrder.BigEndian, true);
+				_stream.Write(buffer, 0, buffer.Length);
+                if (!_sentMessages.ContainsKey(message.TransactionId)
+                    && !(message is Messages.XnlDataMsgAck))
+                {
+                    message.SentCount = 1;
+                    message.Callback = callback;
+                    _sentMessages.Add(message.TransactionId, message);
+                }
+
+				message.TimeTickSent = Environment.TickCount;
 			}
-
-			byte[] buffer = new byte[message.MsgLength + 2];
-			Util.Write(message, buffer, 0, ByteOrder.BigEndian, true);
-			_stream.Write(buffer, 0, buffer.Length);
-            if (!_sentMessages.ContainsKey(message.TransactionId)
-                && !(message is Messages.XnlDataMsgAck))
-            {
-                message.SentCount = 1;
-                message.Callback = callback;
-                _sentMessages.Add(message.TransactionId, message);
-            }
-
-			message.TimeTickSent = Environment.TickCount;
 		}
 
 		public void Join()
@@ -187,22 +190,25 @@ namespace Garlevik.Xnl
 			{
 				try
 				{
-					foreach (ushort key in _sentMessages.Keys)
+					lock (_sentMessages)
 					{
-						Message message;
-						bool success = _sentMessages.TryGetValue(key, out message);
-						if (!success)
+						foreach (ushort key in _sentMessages.Keys)
 						{
-							continue;
-						}
-						if (message.SentCount == 5)
-						{
-							RemoveSentMessage(message.TransactionId, SendStatus.Failed);
-							continue;
-						}
-						if (message.TimeTickSent != 0 && Environment.TickCount - message.TimeTickSent > 500)
-						{
-							Send(message, message.Callback);
+							Message message;
+							bool success = _sentMessages.TryGetValue(key, out message);
+							if (!success)
+							{
+								continue;
+							}
+							if (message.SentCount == 5)
+							{
+								RemoveSentMessage(message.TransactionId, SendStatus.Failed);
+								continue;
+							}
+							if (message.TimeTickSent != 0 && Environment.TickCount - message.TimeTickSent > 500)
+							{
+								Send(message, message.Callback);
+							}
 						}
 					}
 				}
@@ -289,15 +295,18 @@ namespace Garlevik.Xnl
 
 		private void RemoveSentMessage(ushort transactionId, SendStatus status)
 		{
-			Message msg;
-			bool success = _sentMessages.TryGetValue(transactionId, out msg);
-			if (success)
+			lock (_sentMessages)
 			{
-				if (msg != null && _sentMessages.Remove(transactionId))
+				Message msg;
+				bool success = _sentMessages.TryGetValue(transactionId, out msg);
+				if (success)
 				{
-					if (msg.Callback != null)
+					if (msg != null && _sentMessages.Remove(transactionId))
 					{
-						msg.Callback.Invoke(msg, status);
+						if (msg.Callback != null)
+						{
+							msg.Callback.Invoke(msg, status);
+						}
 					}
 				}
 			}

@@ -71,7 +71,12 @@ namespace Garlevik.Xcmp.Messages
 
         public int GarlevikID
         {
-            get { return BitConverter.ToInt32(Util.ReverseBytes(Address,ByteOrder.BigEndian), 0); }
+            get
+            {
+                var bytes = new byte[4];
+                Array.Copy(Address, 0, bytes, 1, 3);
+                return BitConverter.ToInt32(Util.ReverseBytes(bytes,ByteOrder.BigEndian), 0);
+            }
             set
             {
                 AddressType = RemoteAddressType.GarlevikID;

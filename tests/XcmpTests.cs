@@ -1,0 +1,17 @@
+using Garlevik.Xcmp.Messages;
+using Xunit;
+
+namespace Tests
+{
+    // 008's XCMP message parts that need no radio.
+    public class XcmpTests
+    {
+        [Fact]
+        public void DestinationAddressReadsBackTheRadioIDItHolds()
+        {
+            XcmpDestinationAddress address = new XcmpDestinationAddress();
+            address.GarlevikID = 0x0A0B0C;
+            Assert.Equal(0x0A0B0C, address.GarlevikID);
+        }
+    }
+}
