@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using ConfigAdvisor;
 using Garlevik;
@@ -8,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The wizard's own pieces that need GTK: saved configurations and AddRadioDlg.
+    // The wizard's own pieces that need GTK: search, saved configurations, the radio lists, dialogs, ARS and ping windows.
     [Collection("Gtk")]
     public class ConfigAndDialogTests
     {
@@ -43,6 +44,171 @@ namespace Tests
                 store.AppendValues(r.DeviceName, r, null);
             }
             return store;
+        }
+
+        private static void RunUntil(Func<bool> done, int milliseconds)
+        {
+            int start = Environment.TickCount;
+            while (!done() && Environment.TickCount - start < milliseconds)
+            {
+                while (Gtk.Application.EventsPending() && !done() && Environment.TickCount - start < milliseconds)
+                {
+                    Gtk.Application.RunIteration(false);
+                }
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        private static List<string> GtkCriticals(Action action)
+        {
+            List<string> criticals = new List<string>();
+            uint handler = GLib.Log.SetLogHandler("Gtk", GLib.LogLevelFlags.Critical, delegate(string domain, GLib.LogLevelFlags level, string message)
+            {
+                criticals.Add(message);
+            });
+            try
+            {
+                action();
+            }
+            finally
+            {
+                GLib.Log.RemoveLogHandler("Gtk", handler);
+            }
+            return criticals;
+        }
+
+        private static List<object[]> Rows(Gtk.TreeModel model)
+        {
+            List<object[]> rows = new List<object[]>();
+            Gtk.TreeIter iter;
+            for (bool more = model.GetIterFirst(out iter); more; more = model.IterNext(ref iter))
+            {
+                object[] row = new object[model.NColumns];
+                for (int i = 0; i < row.Length; i++)
+                {
+                    row[i] = model.GetValue(iter, i);
+                }
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        [Fact]
+        public void SearchListsThePCsRadiosWithWhetherEachIsPortable()
+        {
+            MainWindow window = new MainWindow();
+            try
+            {
+                Gtk.Notebook wizard = Find<Gtk.Notebook>(window, "notebookWizard");
+                Find<Gtk.Button>(window, "buttonNext1").Click();
+                RunUntil(() => wizard.CurrentPage == 2, 15000);
+                Assert.Equal(2, wizard.CurrentPage);
+
+                List<object[]> rows = Rows(Find<Gtk.IconView>(window, "iconviewRadios").Model);
+                Assert.Equal(new[] { "192.168.101.1 / 101", "192.168.102.1 / 102" }, rows.Select(r => (string) r[0]).OrderBy(n => n));
+                foreach (object[] row in rows)
+                {
+                    Assert.Equal(((RadioInfo) row[1]).Type == RadioType.PORTABLE, row[3]);
+                }
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        [Fact]
+        public void RadioControllerFindsAndRemovesTheMatchingRadioNotTheLastOne()
+        {
+            RadioController rc = new RadioController(Store(), 1);
+            RadioInfo seven = rc.NewRadio(7, 12, 225, "Radio 1");
+            RadioInfo eight = rc.NewRadio(8, 12, 225, "Radio 2");
+            RadioInfo nine = rc.NewRadio(9, 12, 225, "Radio 3");
+            Gtk.ListStore store = Store(seven, eight, nine);
+            rc.UpdateStore(store);
+
+            Assert.Same(seven, rc.SearchRadio("7", "12", false));
+            rc.RemoveRadio("7", "12", false);
+            Assert.Equal(new[] { eight, nine }, Rows(store).Select(r => (RadioInfo) r[1]));
+        }
+
+        [Fact]
+        public void EmptyRadioListsAreReadWithoutTouchingARow()
+        {
+            RadioInfo local = new RadioController(Store(), 1).NewRadio(101, 12, 225, "Radio 1");
+            MessageWindow window = null;
+            List<string> criticals = GtkCriticals(delegate
+            {
+                Assert.False(new RadioController(Store(), 1).RadioExists("7", "12"));
+                Assert.False(new RouteController().IsThereAnyRouteForRadios(Store(), 1));
+                window = new MessageWindow(local, Store(local), Store(), false);
+                RunUntil(() => !Gtk.Application.EventsPending(), 2000);
+            });
+            window.Destroy();
+            Assert.Empty(criticals);
+        }
+
+        [Fact]
+        public void MessageIsShownOverTheWindowItIsAbout()
+        {
+            Gtk.Window parent = new Gtk.Window("Config Advisor");
+            Gtk.Window shownFor = null;
+            GLib.Timeout.Add(100, delegate
+            {
+                // the modal message holds the grab while it runs
+                Gtk.Dialog shown = Gtk.Grab.Current as Gtk.Dialog;
+                if (shown == null)
+                {
+                    return true;
+                }
+                shownFor = shown.TransientFor;
+                shown.Respond(Gtk.ResponseType.Ok);
+                return false;
+            });
+            Assert.Equal(Gtk.ResponseType.Ok, Message.ShowMessage(parent, Gtk.MessageType.Error, "Config Advisor", Gtk.ButtonsType.Ok, "Could not find the help file."));
+            Assert.Same(parent, shownFor);
+            parent.Destroy();
+        }
+
+        [Fact]
+        public void ArsSearchListsTheRadiosThatAnswerAndASecondSearchStartsAnEmptyList()
+        {
+            RadioInfo local = new RadioInfo();
+            local.ID = 101;
+            local.CaiNetworkID = 12;
+            local.CaiGroupNetworkID = 225;
+            local.PeripheralIPAddress = IPAddress.Parse("192.168.101.2");
+            local.DeviceName = "192.168.101.1 / 101";
+            List<RadioInfo> added = null;
+            ArsWindow ars = new ArsWindow(new List<RadioInfo> { local }, new RadioController(Store(local), 1));
+            ars.OnCloseWindow += delegate(List<RadioInfo> radios) { added = radios; };
+            Gtk.TreeView list = Find<Gtk.TreeView>(ars, "treeview2");
+            Find<Gtk.ComboBox>(ars, "cmBoxRadios").Active = 0;
+            Find<Gtk.Entry>(ars, "txtRangeIni").Text = "6";
+            Find<Gtk.Entry>(ars, "txtRangeEnd").Text = "9";
+            Gtk.Button search = Find<Gtk.Button>(ars, "btnSearch");
+            search.Click();
+            RunUntil(() => list.Model != null && Rows(list.Model).Count == 2, 5000);
+            Assert.Equal(new[] { "Radio ID 7", "Radio ID 9" }, Rows(list.Model).Select(r => (string) r[0]).OrderBy(n => n));
+
+            search.Click();
+            Assert.Empty(Rows(list.Model));
+            RunUntil(() => Rows(list.Model).Count == 2, 5000);
+            list.Selection.SelectAll();
+            Find<Gtk.Button>(ars, "btnAdd").Click();
+            Assert.Equal(new[] { 7, 9 }, added.Select(r => r.ID).OrderBy(id => id));
+        }
+
+        [Fact]
+        public void ClosingAPingInProgressStopsItsAnimation()
+        {
+            // 192.168.101.77: no host on radio 101's side of the lab, so the ping waits
+            PingDlg ping = new PingDlg("192.168.101.77", "192.168.101.1", "12.0.0.101", "12.0.0.102", "12.0.0.101", "13.0.0.102", PingType.LOCAL_ROUTE);
+            RunUntil(() => false, 500);
+            Find<Gtk.Button>(ping, "buttonCancel").Click();
+            RunUntil(() => !Gtk.Application.EventsPending(), 3000);
+            Assert.False(Gtk.Application.EventsPending());
+            ping.Destroy();
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace ConfigAdvisor
 			                                    msg
 			                                   );
 			
-			w.Parent = parent;
+			w.TransientFor = parent;
 			w.Icon = Resources.LoadIcon(Resources.IMG_RADIO_ICO);
 			w.Title = title;
 			w.WindowPosition = Gtk.WindowPosition.Center;

@@ -98,7 +98,8 @@ namespace ConfigAdvisor
 			
 			ListStore list = (ListStore) view.Model;
 			
-			list.GetIterFirst(out iter);
+			if (!list.GetIterFirst(out iter))
+				return count;
 
 			do
 			{
@@ -222,7 +223,8 @@ namespace ConfigAdvisor
 			bool exists = false;
 			Gtk.TreeIter iter;
 			
-			store.GetIterFirst(out iter);
+			if (!store.GetIterFirst(out iter))
+				return exists;
 			
 			do
 			{
@@ -321,13 +323,16 @@ namespace ConfigAdvisor
 		 */
 		private RadioInfo SearchRadio(string id, string netID, bool escape, out Gtk.TreeIter iter, out int n)
 		{
-			RadioInfo radio = null;
+			RadioInfo radio = null, match = null;
 			bool found = false;
+			Gtk.TreeIter matchIter = default(Gtk.TreeIter);
 			iter = default(Gtk.TreeIter);
 
-			store.GetIterFirst(out iter);
 			n = 0;
 			
+			// an empty store has no radio to search
+			if (!store.GetIterFirst(out iter))
+				return null;
 			
 			do
 			{
@@ -346,6 +351,8 @@ namespace ConfigAdvisor
 						n++;
 						 
 						found = true;
+						match = radio;
+						matchIter = iter;
 						
 						// stop searching the store, radio found
 						if (escape)
@@ -359,7 +366,8 @@ namespace ConfigAdvisor
 				}
 			} while(store.IterNext(ref iter)); // while has list
 			
-			return (found) ? radio : null;
+			iter = matchIter;
+			return (found) ? match : null;
 		}
 		
 		/**
@@ -441,10 +449,8 @@ namespace ConfigAdvisor
 			stores.Add(storeRemote);
 			foreach (ListStore store in stores)
 			{
-				if (store != null)
+				if (store != null && store.GetIterFirst(out iter))
 				{
-					store.GetIterFirst(out iter);
-				
 					do
 					{
 						// gets the connected radios in the list

@@ -307,7 +307,10 @@ namespace ConfigAdvisor
             RadioInfo current;
             // Tree iterator
             TreeIter iter;
-            s.GetIterFirst(out iter);
+            if (!s.GetIterFirst(out iter))
+            {
+                return;
+            }
             do
             {
                 // Get current radio

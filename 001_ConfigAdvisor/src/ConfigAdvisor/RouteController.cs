@@ -113,8 +113,11 @@ namespace ConfigAdvisor
             RadioInfo r;
             // Tree iterator
             TreeIter iter;
-            // Start with the first line
-            s.GetIterFirst(out iter);
+            // Start with the first line, if there is one
+            if (!s.GetIterFirst(out iter))
+            {
+                return ret;
+            }
             do
             {
                 // Current radio

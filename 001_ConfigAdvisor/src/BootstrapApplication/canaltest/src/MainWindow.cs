@@ -80,7 +80,7 @@ namespace ConfigAdvisor
 
 		private Gtk.ListStore CreateStore() 
 		{
-			Gtk.ListStore store = new Gtk.ListStore(typeof(string), typeof(RadioInfo), typeof(Gdk.Pixbuf));
+			Gtk.ListStore store = new Gtk.ListStore(typeof(string), typeof(RadioInfo), typeof(Gdk.Pixbuf), typeof(bool));
 			store.DefaultSortFunc = new Gtk.TreeIterCompareFunc(SortFunc);
 			store.SetSortColumnId(TYPE_POSITION, Gtk.SortType.Ascending);
 			return store;
@@ -468,13 +468,13 @@ namespace ConfigAdvisor
 			RadioInfo r = rc.GetSelectedRadio(iconviewRadios);
 			if(r != null) 
 			{
-				try 
+				string id = String.Empty, netID = entryNetID.Text, grpNetID = entryGrpNetID.Text, name = String.Empty;
+				Application.Invoke( delegate 
 				{
-					string id = String.Empty, netID = entryNetID.Text, grpNetID = entryGrpNetID.Text, name = String.Empty;
-					Application.Invoke( delegate 
+					AddRadioDlg addRadioDlg = new AddRadioDlg(false, r.ID.ToString(), netID, grpNetID, r.DeviceName);
+					ResponseType resDlg = (ResponseType)addRadioDlg.Run();
+					try
 					{
-						AddRadioDlg addRadioDlg = new AddRadioDlg(false, r.ID.ToString(), netID, grpNetID, r.DeviceName);
-						ResponseType resDlg = (ResponseType)addRadioDlg.Run();
 						if(resDlg == ResponseType.Ok) 
 						{
 							addRadioDlg.GetRadioInfo(out id, out netID, out grpNetID, out name);
@@ -511,13 +511,13 @@ namespace ConfigAdvisor
 								Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, "There is a radio with these information already. Please make sure its ID and Network ID don't match any other radio.");	
 							}
 						}
-						addRadioDlg.Destroy();
-					} );
-				}
-				catch(OverflowException)
-				{
-					Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
-				}
+					}
+					catch(OverflowException)
+					{
+						Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
+					}
+					addRadioDlg.Destroy();
+				} );
 			}
 		}
 
@@ -678,13 +678,13 @@ namespace ConfigAdvisor
             {
                 if(r.Type == RadioType.UNKNOWN)
                 {
-					try 
+					string strID = String.Empty, strNetID = String.Empty, strGrpNetID = String.Empty, deviceName=String.Empty;
+					Application.Invoke( delegate
 					{
-						string strID = String.Empty, strNetID = String.Empty, strGrpNetID = String.Empty, deviceName=String.Empty;
-						Application.Invoke( delegate
+						AddRadioDlg addRadioDlg = new AddRadioDlg(true, r.ID.ToString(),  r.CaiNetworkID.ToString(), r.CaiGroupNetworkID.ToString(), r.DeviceName);
+						ResponseType resDlg = (ResponseType)addRadioDlg.Run();
+						try
 						{
-							AddRadioDlg addRadioDlg = new AddRadioDlg(true, r.ID.ToString(),  r.CaiNetworkID.ToString(), r.CaiGroupNetworkID.ToString(), r.DeviceName);
-							ResponseType resDlg = (ResponseType)addRadioDlg.Run();
 							if(resDlg == ResponseType.Ok) 
 							{				
 								addRadioDlg.GetRadioInfo(out strID, out strNetID, out strGrpNetID, out deviceName); 
@@ -706,13 +706,13 @@ namespace ConfigAdvisor
 									iconviewRemoteRadios.UnselectAll();
 								}
 							}
-							addRadioDlg.Destroy();
-						} );
-					}
-					catch(OverflowException)
-					{
-						Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
-					}
+						}
+						catch(OverflowException)
+						{
+							Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
+						}
+						addRadioDlg.Destroy();
+					} );
 				}
             }
         }
@@ -861,7 +861,7 @@ namespace ConfigAdvisor
 				MessageWindow msg = new MessageWindow(rc.GetSelectedRadio(iconviewRadios1), storeLocal, storeRemote, false); //false= no group call
 				msg.Title = "Message";
 				msg.Modal = true;
-				msg.Parent = this;
+				msg.TransientFor = this;
 				msg.ShowAll();
                 
             } );
@@ -875,7 +875,7 @@ namespace ConfigAdvisor
                 MessageWindow msg = new MessageWindow(rc.GetSelectedRadio(iconviewRadios1),storeLocal, storeRemote, true);//true= group call
 				msg.Title = "Group Message";
 				msg.Modal = true;
-				msg.Parent = this;
+				msg.TransientFor = this;
 				msg.ShowAll();
                 
             } );

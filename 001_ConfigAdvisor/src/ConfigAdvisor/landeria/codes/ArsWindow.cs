@@ -257,6 +257,7 @@ namespace ConfigAdvisor
         {
             radioListStore = new Gtk.ListStore(typeof(string));
             this._ids = new List<string>();
+            this.treeview2.Model = radioListStore;
             int start = 0, end = 0;
 
             if (ValidateRange(txtRangeIni.Text, txtRangeEnd.Text, out start, out end))
@@ -400,17 +401,17 @@ namespace ConfigAdvisor
                         break;
                     ASCIIEncoding enc = new ASCIIEncoding();
                     string s = enc.GetString(message.Payload, 1, length);
-                    if (!this._ids.Contains(s) && !this.localRadiosIDs.Contains(s))
+                    // Linux as been modified using controls from Gtk#
+                    Gtk.Application.Invoke(delegate
                     {
-                        radioListStore.AppendValues("Radio ID " + s);
-                        this._ids.Add(s);
-                        // Linux as been modified using controls from Gtk#
-                        Gtk.Application.Invoke(delegate
+                        if (!this._ids.Contains(s) && !this.localRadiosIDs.Contains(s))
                         {
+                            radioListStore.AppendValues("Radio ID " + s);
+                            this._ids.Add(s);
                             this.treeview2.Model = radioListStore; 
                             this.btnAdd.Sensitive = true; 
-                        });
-                    }
+                        }
+                    });
                     break;
             }
         }

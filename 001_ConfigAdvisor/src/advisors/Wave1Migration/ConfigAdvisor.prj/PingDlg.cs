@@ -631,6 +631,9 @@ namespace ConfigAdvisor {
 				} catch (PingException) {
 					keepPinging = false;
 					result = string.Empty;
+				} finally {
+					// also when the ping thread is aborted: the animation stops
+					keepPinging = false;
 				}
 
 				keepPinging = false;
