@@ -13,7 +13,7 @@ namespace Tests
     // Locating radios: 003's ArsController over 006's UdpSocket, and the ARS header rules it rests on.
     public class ArsTests
     {
-        private static int FreePort()
+        internal static int FreePort()
         {
             using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {

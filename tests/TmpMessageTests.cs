@@ -63,11 +63,7 @@ namespace Tests
         [Fact]
         public void TmpGoesOnReceivingAfterAHandlerFails()
         {
-            int port;
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                port = ((IPEndPoint) probe.Client.LocalEndPoint).Port;
-            }
+            int port = ArsTests.FreePort();
             Tmp tmp = new Tmp(127, 225);
             int received = 0;
             ManualResetEvent second = new ManualResetEvent(false);

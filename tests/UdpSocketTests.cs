@@ -42,11 +42,7 @@ namespace Tests
         [Fact]
         public void ServerThatIsGoneEndsReceivingWithoutEndingTheProgram()
         {
-            int port;
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                port = ((IPEndPoint) probe.Client.LocalEndPoint).Port;
-            }
+            int port = ArsTests.FreePort();
             UdpSocket socket = new UdpSocket();
             socket.Connect("127.0.0.1", port, delegate { });
             socket.SendData(new byte[] { 1 });
