@@ -59,7 +59,7 @@ export WMI_STUB_DIR="$stubs/wmi"
 export XNL_AUTH_KEY="${XNL_AUTH_KEY:-$lab_key}"
 export PATH="$stubs:$PATH"
 if [ $# -eq 0 ]; then
-    cd "$root/001_ConfigAdvisor/bin/Debug/net48"
+    cd "$root/ConfigAdvisor/bin/Debug/net48"
     set -- mono ConfigAdvisor.exe
 fi
 set +e
