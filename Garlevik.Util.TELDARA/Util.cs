@@ -15,44 +15,44 @@ namespace Garlevik
     {
         public static void Encipher(uint[] authSeed, ref uint[] encryptedSeed, string strkey, string strdelta)
         {
-            uint[] numArray = FormatKey(strkey);
-            uint num = Convert.ToUInt32(strdelta, 0x10);
-            uint num2 = authSeed[0];
-            uint num3 = authSeed[1];
-            uint num4 = 0;
-            uint num5 = numArray[0];
-            uint num6 = numArray[1];
-            uint num7 = numArray[2];
-            uint num8 = numArray[3];
-            for (uint i = 0x20; i-- != 0x00000000; )
+            uint[] key = FormatKey(strkey);
+            uint delta = Convert.ToUInt32(strdelta, 0x10);
+            uint v0 = authSeed[0];
+            uint v1 = authSeed[1];
+            uint sum = 0;
+            uint k0 = key[0];
+            uint k1 = key[1];
+            uint k2 = key[2];
+            uint k3 = key[3];
+            for (uint i = 0x20; i-- != 0; )
             {
-                num4 += num;
-                num2 += (((num3 << 4) + num5) ^ (num3 + num4)) ^ ((num3 >> 5) + num6);
-                num3 += (((num2 << 4) + num7) ^ (num2 + num4)) ^ ((num2 >> 5) + num8);
+                sum += delta;
+                v0 += (((v1 << 4) + k0) ^ (v1 + sum)) ^ ((v1 >> 5) + k1);
+                v1 += (((v0 << 4) + k2) ^ (v0 + sum)) ^ ((v0 >> 5) + k3);
             }
-            encryptedSeed[0] = num2;
-            encryptedSeed[1] = num3;
+            encryptedSeed[0] = v0;
+            encryptedSeed[1] = v1;
         }
 
         public static void Decipher(uint[] encryptedSeed, ref uint[] decipheredSeed, string strkey, string strdelta)
         {
-            uint[] numArray = FormatKey(strkey);
-            uint num = Convert.ToUInt32(strdelta, 0x10);
-            uint num2 = encryptedSeed[0];
-            uint num3 = encryptedSeed[1];
-            uint num4 = 0xc6ef3720;
-            uint num5 = numArray[0];
-            uint num6 = numArray[1];
-            uint num7 = numArray[2];
-            uint num8 = numArray[3];
-            for (uint i = 0x20; i-- != 0x00000000; )
+            uint[] key = FormatKey(strkey);
+            uint delta = Convert.ToUInt32(strdelta, 0x10);
+            uint v0 = encryptedSeed[0];
+            uint v1 = encryptedSeed[1];
+            uint sum = 0xc6ef3720;
+            uint k0 = key[0];
+            uint k1 = key[1];
+            uint k2 = key[2];
+            uint k3 = key[3];
+            for (uint i = 0x20; i-- != 0; )
             {
-                num3 -= (((num2 << 4) + num7) ^ (num2 + num4)) ^ ((num2 >> 5) + num8);
-                num2 -= (((num3 << 4) + num5) ^ (num3 + num4)) ^ ((num3 >> 5) + num6);
-                num4 -= num;
+                v1 -= (((v0 << 4) + k2) ^ (v0 + sum)) ^ ((v0 >> 5) + k3);
+                v0 -= (((v1 << 4) + k0) ^ (v1 + sum)) ^ ((v1 >> 5) + k1);
+                sum -= delta;
             }
-            decipheredSeed[0] = num2;
-            decipheredSeed[1] = num3;
+            decipheredSeed[0] = v0;
+            decipheredSeed[1] = v1;
         }
 
         private static uint[] FormatKey(string key)
@@ -61,25 +61,25 @@ namespace Garlevik
             {
                 throw new ArgumentException("Key must be between 1 and 16 characters in length");
             }
-            string[] strArray = key.Split(new char[] { ' ' });
-            uint[] numArray = new uint[strArray.Length];
+            string[] words = key.Split(new char[] { ' ' });
+            uint[] keyWords = new uint[words.Length];
             int index = 0;
-            foreach (string str in strArray)
+            foreach (string word in words)
             {
-                numArray[index++] = Convert.ToUInt32(str, 0x10);
+                keyWords[index++] = Convert.ToUInt32(word, 0x10);
             }
-            return numArray;
+            return keyWords;
         }
 
         public static byte[] ReverseBytes(byte[] inArray, int start, int count)
         {
-            byte num;
+            byte temp;
             int index = (start + count) - 1;
             for (int i = start; i < (start + (count / 2)); i++)
             {
-                num = inArray[i];
+                temp = inArray[i];
                 inArray[i] = inArray[index];
-                inArray[index] = num;
+                inArray[index] = temp;
                 index--;
             }
             return inArray;
@@ -87,67 +87,67 @@ namespace Garlevik
 
         public static int Read(object o, byte[] data, int startIndex, ByteOrder byteOrder, bool inherit)
         {
-            byte[] dst;
+            byte[] bytes;
             IList<PropertyInfo> properties = GetProperties(o, inherit);
             foreach (PropertyInfo info in properties)
             {
-                string str;
-                object obj3 = null;
+                string text;
+                object value = null;
                 if (info.PropertyType.IsEnum)
                 {
-                    obj3 = GetValue(info.PropertyType, info.GetValue(o, null));
+                    value = GetValue(info.PropertyType, info.GetValue(o, null));
                 }
                 else
                 {
-                    obj3 = info.GetValue(o, null);
+                    value = info.GetValue(o, null);
                 }
-                if (obj3 is int)
+                if (value is int)
                 {
-                    dst = ExtractBytes(data, startIndex, byteOrder, 4);
-                    info.SetValue(o, BitConverter.ToInt32(dst, 0), null);
+                    bytes = ExtractBytes(data, startIndex, byteOrder, 4);
+                    info.SetValue(o, BitConverter.ToInt32(bytes, 0), null);
                     startIndex += 4;
                     continue;
                 }
-                if (obj3 is uint)
+                if (value is uint)
                 {
-                    dst = ExtractBytes(data, startIndex, byteOrder, 4);
-                    info.SetValue(o, BitConverter.ToUInt32(dst, 0), null);
+                    bytes = ExtractBytes(data, startIndex, byteOrder, 4);
+                    info.SetValue(o, BitConverter.ToUInt32(bytes, 0), null);
                     startIndex += 4;
                     continue;
                 }
-                if (obj3 is short)
+                if (value is short)
                 {
-                    dst = ExtractBytes(data, startIndex, byteOrder, 2);
-                    info.SetValue(o, BitConverter.ToInt16(dst, 0), null);
+                    bytes = ExtractBytes(data, startIndex, byteOrder, 2);
+                    info.SetValue(o, BitConverter.ToInt16(bytes, 0), null);
                     startIndex += 2;
                     continue;
                 }
-                if (obj3 is ushort)
+                if (value is ushort)
                 {
-                    dst = ExtractBytes(data, startIndex, byteOrder, 2);
-                    info.SetValue(o, BitConverter.ToUInt16(dst, 0), null);
+                    bytes = ExtractBytes(data, startIndex, byteOrder, 2);
+                    info.SetValue(o, BitConverter.ToUInt16(bytes, 0), null);
                     startIndex += 2;
                     continue;
                 }
-                if (obj3 is byte)
+                if (value is byte)
                 {
                     info.SetValue(o, data[startIndex], null);
                     startIndex++;
                     continue;
                 }
-                if (obj3 is byte[])
+                if (value is byte[])
                 {
-                    int length = ((byte[]) obj3).Length;
-                    Array.Copy(data, startIndex, (byte[]) obj3, 0, length);
+                    int length = ((byte[]) value).Length;
+                    Array.Copy(data, startIndex, (byte[]) value, 0, length);
                     startIndex += length;
                     continue;
                 }
-                if (obj3 is string)
+                if (value is string)
                 {
                     if ((data.Length > 1) && (startIndex < data.Length))
                     {
-                        str = new ASCIIEncoding().GetString(data, startIndex, (data.Length - 1) - startIndex);
-                        info.SetValue(o, str.Contains("\0") ? str.Remove(str.IndexOf('\0', 0)) : str, null);
+                        text = new ASCIIEncoding().GetString(data, startIndex, (data.Length - 1) - startIndex);
+                        info.SetValue(o, text.Contains("\0") ? text.Remove(text.IndexOf('\0', 0)) : text, null);
                     }
                     else
                     {
@@ -156,11 +156,11 @@ namespace Garlevik
                     startIndex++;
                     continue;
                 }
-                if (obj3 is Array)
+                if (value is Array)
                 {
-                    foreach (object obj2 in (Array) obj3)
+                    foreach (object element in (Array) value)
                     {
-                        startIndex = Read(obj2, data, startIndex, ByteOrder.BigEndian, false);
+                        startIndex = Read(element, data, startIndex, ByteOrder.BigEndian, false);
                     }
                 }
             }
@@ -173,48 +173,48 @@ namespace Garlevik
             IList<PropertyInfo> properties = GetProperties(o, inherit);
             foreach (PropertyInfo info in properties)
             {
-                object obj2 = null;
+                object value = null;
                 if (info.PropertyType.IsEnum)
                 {
-                    obj2 = GetValue(info.PropertyType, info.GetValue(o, null));
+                    value = GetValue(info.PropertyType, info.GetValue(o, null));
                 }
                 else
                 {
-                    obj2 = info.GetValue(o, null);
+                    value = info.GetValue(o, null);
                 }
-                if (obj2 is int)
+                if (value is int)
                 {
-                    buffer = BitConverter.GetBytes((int) obj2);
+                    buffer = BitConverter.GetBytes((int) value);
                     ReverseBytes(buffer, byteOrder);
                     Array.Copy(buffer, 0, data, startIndex, 4);
                     startIndex += 4;
                     continue;
                 }
-                if (obj2 is uint)
+                if (value is uint)
                 {
-                    buffer = BitConverter.GetBytes((uint) obj2);
+                    buffer = BitConverter.GetBytes((uint) value);
                     ReverseBytes(buffer, byteOrder);
                     Array.Copy(buffer, 0, data, startIndex, 4);
                     startIndex += 4;
                     continue;
                 }
-                if (obj2 is ushort)
+                if (value is ushort)
                 {
-                    buffer = BitConverter.GetBytes((ushort) obj2);
+                    buffer = BitConverter.GetBytes((ushort) value);
                     ReverseBytes(buffer, byteOrder);
                     Array.Copy(buffer, 0, data, startIndex, 2);
                     startIndex += 2;
                     continue;
                 }
-                if (obj2 is byte)
+                if (value is byte)
                 {
-                    data[startIndex] = (byte) obj2;
+                    data[startIndex] = (byte) value;
                     startIndex++;
                     continue;
                 }
-                if (obj2 is byte[])
+                if (value is byte[])
                 {
-                    buffer = (byte[]) obj2;
+                    buffer = (byte[]) value;
                     Array.Copy(buffer, 0, data, startIndex, buffer.Length);
                     startIndex += buffer.Length;
                 }
@@ -228,24 +228,24 @@ namespace Garlevik
             List<PropertyInfo> collection = new List<PropertyInfo>();
             if (inherit)
             {
-                for (Type type2 = type.BaseType; type2 != null; type2 = type2.BaseType)
+                for (Type baseType = type.BaseType; baseType != null; baseType = baseType.BaseType)
                 {
-                    collection.InsertRange(0, type2.GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public));
+                    collection.InsertRange(0, baseType.GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public));
                 }
             }
             collection.InsertRange(0, type.GetProperties(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public));
-            SortedList<ushort, PropertyInfo> list2 = new SortedList<ushort, PropertyInfo>();
-            foreach (PropertyInfo info2 in collection)
+            SortedList<ushort, PropertyInfo> fields = new SortedList<ushort, PropertyInfo>();
+            foreach (PropertyInfo property in collection)
             {
-                object[] customAttributes = info2.GetCustomAttributes(false);
-                object obj2 = Array.Find<object>(customAttributes, new Predicate<object>(IsStructField));
-                if (obj2 != null)
+                object[] customAttributes = property.GetCustomAttributes(false);
+                object field = Array.Find<object>(customAttributes, new Predicate<object>(IsStructField));
+                if (field != null)
                 {
-                    list2.Remove(((StructField) obj2).Order);
-                    list2.Add(((StructField) obj2).Order, info2);
+                    fields.Remove(((StructField) field).Order);
+                    fields.Add(((StructField) field).Order, property);
                 }
             }
-            return list2.Values;
+            return fields.Values;
         }
 
         private static bool IsStructField(object o)
@@ -256,7 +256,6 @@ namespace Garlevik
         private static object GetValue(Type enumType, object enumVal)
         {
             Type underlyingType = Enum.GetUnderlyingType(enumType);
-            object val = null;
             if (underlyingType == typeof(int))
             {
                 return (int) enumVal;
@@ -273,7 +272,7 @@ namespace Garlevik
             {
                 return (byte) enumVal;
             }
-            return val;
+            return null;
         }
 
         public static byte[] ExtractBytes(byte[] data, int startIndex, ByteOrder byteOrder, int length)
@@ -298,13 +297,13 @@ namespace Garlevik
 
         public static byte[] ReverseBytes(byte[] inArray)
         {
-            byte num;
+            byte temp;
             int index = inArray.Length - 1;
             for (int i = 0; i < (inArray.Length / 2); i++)
             {
-                num = inArray[i];
+                temp = inArray[i];
                 inArray[i] = inArray[index];
-                inArray[index] = num;
+                inArray[index] = temp;
                 index--;
             }
             return inArray;
@@ -324,11 +323,10 @@ namespace Garlevik
 
         public static IPAddress GetIPAddress(byte networkID, int garlevikID)
         {
-            int num = networkID;
-            int hostAddress = (num << 0x18) | garlevikID;
-            long num3 = IPAddress.HostToNetworkOrder(hostAddress);
-            num3 = num3 & 0xffffffffL;
-            return new IPAddress(num3);
+            int hostAddress = (networkID << 0x18) | garlevikID;
+            long address = IPAddress.HostToNetworkOrder(hostAddress);
+            address = address & 0xffffffffL;
+            return new IPAddress(address);
         }
 
         public static int AddRoute(string ip1, string mask, string ip2, bool persistent)
@@ -343,7 +341,7 @@ namespace Garlevik
 
         private static int RouteCommand(bool add, bool persistent, string ip1, string mask, string ip2)
         {
-            string str = string.Empty;
+            string output = string.Empty;
             ip1 = ip1.Replace(" ", string.Empty);
             mask = mask.Replace(" ", string.Empty);
             ip2 = ip2.Replace(" ", string.Empty);
@@ -361,14 +359,13 @@ namespace Garlevik
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.StandardErrorEncoding = Encoding.ASCII;
             process.Start();
-            str = process.StandardOutput.ReadToEnd();
+            output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             return process.ExitCode;
         }
 
         public static string RoutePrint()
         {
-            string str = string.Empty;
             Process process = new Process();
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
@@ -383,11 +380,11 @@ namespace Garlevik
         public static string IncreaseNetNumber(string ip)
         {
             string[] separator = new string[] { "." };
-            string[] strArray2 = ip.Split(separator, StringSplitOptions.None);
-            byte num = Convert.ToByte(strArray2[0]);
-            num = (byte) (num + 1);
-            strArray2[0] = num.ToString();
-            return string.Join(separator[0], strArray2);
+            string[] parts = ip.Split(separator, StringSplitOptions.None);
+            byte net = Convert.ToByte(parts[0]);
+            net = (byte) (net + 1);
+            parts[0] = net.ToString();
+            return string.Join(separator[0], parts);
         }
 
         public static string IntOnly(string val)
@@ -409,49 +406,38 @@ namespace Garlevik
 
         public static bool ValidIP(string str)
         {
-            bool flag = false;
+            bool valid = false;
             if (str != null)
             {
-                string str2 = "(0|[1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])";
-                string pattern = "^" + str2 + @"\." + str2 + @"\." + str2 + @"\." + str2 + "$";
+                string octet = "(0|[1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])";
+                string pattern = "^" + octet + @"\." + octet + @"\." + octet + @"\." + octet + "$";
                 Regex regex = new Regex(pattern);
-                flag = regex.IsMatch(str);
+                valid = regex.IsMatch(str);
             }
-            return flag;
+            return valid;
         }
 
         public static bool ValidPartialIP(string str, int numOfBunches)
         {
-            bool flag = false;
+            bool valid = false;
             if (str != null)
             {
-                string str2 = "(0|[1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])";
-                string[] strArray = new string[7];
-                string[] strArray2 = new string[9];
-                strArray2[0] = "^";
-                strArray2[1] = str2;
-                strArray2[2] = @"\.";
-                strArray2[3] = str2;
-                strArray2[4] = @"\.";
-                strArray2[5] = str2;
-                strArray2[6] = @"\.";
-                strArray2[7] = str2;
-                strArray2[8] = "$";
-                strArray[0] = string.Concat(strArray2);
-                strArray[1] = "^" + str2 + @"\." + str2 + @"\." + str2 + @"\.$";
-                strArray[2] = "^" + str2 + @"\." + str2 + @"\." + str2 + "$";
-                strArray[3] = "^" + str2 + @"\." + str2 + @"\.$";
-                strArray[4] = "^" + str2 + @"\." + str2 + "$";
-                strArray[5] = "^" + str2 + @"\.$";
-                strArray[6] = "^" + str2 + "$";
-                string[] strArray3 = strArray;
-                for (int i = 2 * (4 - numOfBunches); !flag && (i < strArray3.Length); i++)
+                string octet = "(0|[1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])";
+                string[] patterns = new string[7];
+                patterns[0] = "^" + octet + @"\." + octet + @"\." + octet + @"\." + octet + "$";
+                patterns[1] = "^" + octet + @"\." + octet + @"\." + octet + @"\.$";
+                patterns[2] = "^" + octet + @"\." + octet + @"\." + octet + "$";
+                patterns[3] = "^" + octet + @"\." + octet + @"\.$";
+                patterns[4] = "^" + octet + @"\." + octet + "$";
+                patterns[5] = "^" + octet + @"\.$";
+                patterns[6] = "^" + octet + "$";
+                for (int i = 2 * (4 - numOfBunches); !valid && (i < patterns.Length); i++)
                 {
-                    Regex regex = new Regex(strArray3[i]);
-                    flag = regex.IsMatch(str);
+                    Regex regex = new Regex(patterns[i]);
+                    valid = regex.IsMatch(str);
                 }
             }
-            return flag;
+            return valid;
         }
 
         public static string ValidID(string val)
@@ -459,11 +445,11 @@ namespace Garlevik
             string s = val;
             if (!string.IsNullOrEmpty(s))
             {
-                int num = 0;
+                int id = 0;
                 try
                 {
-                    num = Convert.ToInt32(s);
-                    if ((num < 1) || (num > 16776415))
+                    id = Convert.ToInt32(s);
+                    if ((id < 1) || (id > 16776415))
                     {
                         s = s.Substring(0, val.Length - 1);
                     }
@@ -481,11 +467,11 @@ namespace Garlevik
             string s = val;
             if (!string.IsNullOrEmpty(s))
             {
-                byte num = 0;
+                byte netID = 0;
                 try
                 {
-                    num = Convert.ToByte(s);
-                    if ((num < 1) || (num > 0x7e))
+                    netID = Convert.ToByte(s);
+                    if ((netID < 1) || (netID > 0x7e))
                     {
                         s = s.Substring(0, val.Length - 1);
                     }
@@ -503,11 +489,11 @@ namespace Garlevik
             string s = val;
             if (!string.IsNullOrEmpty(s))
             {
-                byte num = 0;
+                byte grpNetID = 0;
                 try
                 {
-                    num = Convert.ToByte(s);
-                    if ((num < 0xe1) || (num > 0xef))
+                    grpNetID = Convert.ToByte(s);
+                    if ((grpNetID < 0xe1) || (grpNetID > 0xef))
                     {
                         s = s.Substring(0, val.Length - 1);
                     }
@@ -525,10 +511,10 @@ namespace Garlevik
             string s = val;
             if (!string.IsNullOrEmpty(s))
             {
-                byte num = 0;
+                byte grpNetID = 0;
                 try
                 {
-                    num = Convert.ToByte(s);
+                    grpNetID = Convert.ToByte(s);
                     string pattern = @"^(2|2[2-3]|22[5-9]|23[0-9])$";
                     Regex regex = new Regex(pattern);
                     if (!regex.IsMatch(s))
@@ -546,32 +532,32 @@ namespace Garlevik
 
         public static int IPInNumber(string ip)
         {
-            int num = 0;
+            int number = 0;
             string[] separator = new string[] { "." };
-            string[] strArray = ip.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < strArray.Length; i++)
+            string[] parts = ip.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < parts.Length; i++)
             {
-                int num2 = Convert.ToInt32(strArray[i]);
-                num += num2 << (8 * (3 - i));
+                int part = Convert.ToInt32(parts[i]);
+                number += part << (8 * (3 - i));
             }
-            return num;
+            return number;
         }
 
         public static ushort CalculateHeaderIpChecksum(byte[] header, int start, int length)
         {
-            ushort num;
-            long num2 = 0L;
+            ushort word;
+            long sum = 0L;
             for (int i = start; i < (length + start); i += 2)
             {
-                num = (ushort) (((header[i] << 8) & 0xff00) + (header[i + 1] & 0xff));
-                num2 += num;
+                word = (ushort) (((header[i] << 8) & 0xff00) + (header[i + 1] & 0xff));
+                sum += word;
             }
-            while ((num2 >> 0x10) > 0x0000000000000000L)
+            while ((sum >> 0x10) > 0L)
             {
-                num2 = (num2 & 0xffffL) + (num2 >> 0x10);
+                sum = (sum & 0xffffL) + (sum >> 0x10);
             }
-            num2 = ~num2;
-            return (ushort) num2;
+            sum = ~sum;
+            return (ushort) sum;
         }
     }
 
