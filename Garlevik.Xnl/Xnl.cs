@@ -254,12 +254,12 @@ namespace Garlevik.Xnl
 					return;
 				}
 
-				uint[] encryptedSeed = new uint[2];
-				uint[] clearSeed = new uint[2];
-				clearSeed[0] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 0, ByteOrder.BigEndian, 4), 0);
-				clearSeed[1] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 4, ByteOrder.BigEndian, 4), 0);
-				Util.Decipher(clearSeed, ref encryptedSeed, _authKey, _delta);
-				if (_encryptedSeed[0] != encryptedSeed[0] || _encryptedSeed[1] != encryptedSeed[1])
+				uint[] decipheredSeed = new uint[2];
+				uint[] replySeed = new uint[2];
+				replySeed[0] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 0, ByteOrder.BigEndian, 4), 0);
+				replySeed[1] = BitConverter.ToUInt32(Util.ExtractBytes(connReply.EncryptedSeed, 4, ByteOrder.BigEndian, 4), 0);
+				Util.Decipher(replySeed, ref decipheredSeed, _authKey, _delta);
+				if (_encryptedSeed[0] != decipheredSeed[0] || _encryptedSeed[1] != decipheredSeed[1])
 				{
 					RaiseError(XnlError.ConnectionFailure);
 					return;
