@@ -24,10 +24,10 @@ namespace DriverInstall
 			{
 				var systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
 
-				var fileInfo = new Uri(Assembly.GetExecutingAssembly().CodeBase);	   
-				String package = Path.Combine(Path.GetDirectoryName(fileInfo.LocalPath), PACKAGE); 
+				var codeBase = new Uri(Assembly.GetExecutingAssembly().CodeBase);	   
+				String package = Path.Combine(Path.GetDirectoryName(codeBase.LocalPath), PACKAGE); 
 
-				var procces = new Process
+				var process = new Process
 				{
 					StartInfo =
 					{
@@ -35,7 +35,7 @@ namespace DriverInstall
 						Arguments = @" /i """+package+@""""
 					},
 				};
-            	procces.Start();
+            	process.Start();
 			}
 	    }
 

@@ -457,7 +457,7 @@ namespace Garlevik
                 else if (message is XcmpVersionInfoReply )
                 {
                     //Application Firmware Version
-                    if (localState.ToString().Equals("RadioFWVersion"))
+                    if (localState.Equals("RadioFWVersion"))
                     {
                         ProcessXcmpVerInfoReply(message, out radioFwVer);
                         if (gobAddress != 0)
@@ -474,14 +474,14 @@ namespace Garlevik
                         }
 					}
                     //GOB Hardware Version
-                    else if (localState.ToString().Equals("GOBHWVersion"))
+                    else if (localState.Equals("GOBHWVersion"))
                     {
                         ProcessXcmpVerInfoReply(message, out gobHWVer);
                         localState = "GOBFWVersion";
                         x.SendVerInfoRequest(VerInfoDeviceType.OptionBoardFirmwareVersion, gobAddress, null, null);
                     }
                     //GOB FW Version
-                    else if (localState.ToString().Equals("GOBFWVersion"))
+                    else if (localState.Equals("GOBFWVersion"))
                     {
                         ProcessXcmpVerInfoReply(message, out gobFWVer);
                         x.SendXcmpDataRequest(DataTransferFunction.GOB_GET_STATUS,
@@ -589,8 +589,7 @@ namespace Garlevik
                   Service = string.Empty, DriverPath = string.Empty, 
                   InfName = string.Empty};
 
-                ri.PnpDeviceID = queryObj["PNPDeviceID"] != null ? (string)queryObj["PNPDeviceID"].ToString() : string.Empty;
-                ri.Type = RadioType.MOBILE;
+                ri.PnpDeviceID = queryObj["PNPDeviceID"] != null ? queryObj["PNPDeviceID"].ToString() : string.Empty;
                 ri.DeviceName = queryObj["Name"] != null ? queryObj["Name"].ToString() : string.Empty;
                 ri.Service = queryObj["Service"] != null ? queryObj["Service"].ToString() : string.Empty;
                 ri.Type = RadioType.UNKNOWN;
