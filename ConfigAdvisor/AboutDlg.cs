@@ -31,7 +31,7 @@ namespace ConfigAdvisor
 		protected virtual void Build()
 		{
 			Gui.Initialize(this);
-			this.Name = "Teste.AboutDlg";
+			this.Name = "ConfigAdvisor.AboutDlg";
 			this.Title = Catalog.GetString("About");
 			this.Icon = Gdk.Pixbuf.LoadFromResource("ConfigAdvisor.img.radio.ico");
 			this.WindowPosition = Gtk.WindowPosition.CenterAlways;

@@ -199,9 +199,9 @@ public partial class AddRouteDlg: Gtk.Dialog
     {
         Gtk.Application.Invoke(delegate(object a, EventArgs b)
         {
-            string      whyText = string.Format("In order to add the route for a radio, please make sure:\n\n" +
+            string      whyText = "In order to add the route for a radio, please make sure:\n\n" +
                 "1. The application is running with the administrator privilegies." +
-                "\n2. The route must be a valid route. Check both the network addresses and the masks.");
+                "\n2. The route must be a valid route. Check both the network addresses and the masks.";
             WhatIsWrongDlg      _whatIsWrongDlg = new WhatIsWrongDlg (whyText);
 
             _whatIsWrongDlg.Run();

@@ -286,7 +286,7 @@ namespace ConfigAdvisor
             Gtk.TreePath[] r  = treeview2.Selection.GetSelectedRows();
             if (r.Length <= 0)
             {
-                Message.ShowMessage(this, Gtk.MessageType.Warning, "Config Advisor", Gtk.ButtonsType.Ok, "Please select an radio in the list.");
+                Message.ShowMessage(this, Gtk.MessageType.Warning, "Config Advisor", Gtk.ButtonsType.Ok, Resources.MSG_ARS_SELECT_RADIO);
             }
             else
             {
@@ -303,7 +303,7 @@ namespace ConfigAdvisor
                     ri.Service = string.Empty;
                     ri.DriverPath = string.Empty;
                     ri.InfName = string.Empty;
-                    ri.Type = (Garlevik.RadioType)(-1);
+                    ri.Type = Garlevik.RadioType.UNKNOWN;
 
                     this._radios.Add(ri);
                 }
@@ -333,7 +333,7 @@ namespace ConfigAdvisor
                 int aux = 0;
                 int.TryParse(txtRangeEnd.Text, out aux);
                 
-                btnSearch.Sensitive = (aux > 0 && cmBoxRadios.Active != -1) ? true : false;
+                btnSearch.Sensitive = aux > 0 && cmBoxRadios.Active != -1;
             }
         }
 
@@ -364,12 +364,12 @@ namespace ConfigAdvisor
             {
                 Garlevik.Ars.Controller.ArsController.Instance.OnMessageReceived += new Garlevik.Ars.Controller.ArsController.ReceiveMessageDelegate(ars_OnMessageReceived);
                 Garlevik.Ars.Controller.ArsController.Instance.OnError += new Garlevik.Ars.Controller.ArsController.ErrorDelegate(ARS_OnError);
-                Garlevik.Ars.Controller.ArsController.Instance.Connect(ip, 4005);
+                Garlevik.Ars.Controller.ArsController.Instance.Connect(ip, Resources.ARS_PORT);
             }
             catch (Exception)
             {
                 ChangedVisibility(false);
-                Message.ShowMessage(this, Gtk.MessageType.Error, "ARS Connection Error", Gtk.ButtonsType.Ok, "Unable to establish connection ARS.");
+                Message.ShowMessage(this, Gtk.MessageType.Error, "ARS Connection Error", Gtk.ButtonsType.Ok, Resources.MSG_ARS_CONN_ERROR);
             }
         }
 
@@ -396,7 +396,7 @@ namespace ConfigAdvisor
                 case Garlevik.Ars.ArsPduTypeEnum.AuthenticationResponse:
                     if (message.Payload == null || message.Payload.Length < 1)
                         break;
-                    int length = (int)message.Payload[0];
+                    int length = message.Payload[0];
                     if (length > message.Payload.Length - 1)
                         break;
                     ASCIIEncoding enc = new ASCIIEncoding();

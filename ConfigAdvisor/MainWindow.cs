@@ -48,8 +48,8 @@ namespace ConfigAdvisor
 			} );
 			storeLocal = CreateStore();
 			storeRemote = CreateStore();
-			rc = new RadioController( storeLocal, 1 );
-			rcRemote = new RadioController(storeRemote, 1);
+			rc = new RadioController( storeLocal, RADIO_POSITION );
+			rcRemote = new RadioController(storeRemote, RADIO_POSITION);
 			route = new RouteController();
 			
 			#region HELP FILE FOR EACH PAGE
@@ -65,13 +65,13 @@ namespace ConfigAdvisor
 		{
 			try 
 			{
-				if(System.IO.File.Exists(System.IO.Path.Combine(Resources.APPLICATION_PATH, "GARLEVIK Config Advisor Manual.pdf")))
+				if(System.IO.File.Exists(System.IO.Path.Combine(Resources.APPLICATION_PATH, Resources.HELP_FILE)))
 				{
-					System.Diagnostics.Process.Start(System.IO.Path.Combine(Resources.APPLICATION_PATH, "GARLEVIK Config Advisor Manual.pdf"));			                    
+					System.Diagnostics.Process.Start(System.IO.Path.Combine(Resources.APPLICATION_PATH, Resources.HELP_FILE));			                    
 				}
 				else 
 				{
-					Message.ShowMessage(this, Gtk.MessageType.Error, "Config Advisor", Gtk.ButtonsType.Ok, "Could not find the help file.\nTry to reinstall the application.");
+					Message.ShowMessage(this, Gtk.MessageType.Error, "Config Advisor", Gtk.ButtonsType.Ok, Resources.HELP_FILE_NOT_FOUND);
 				}
 			} 
 			catch(Exception) {}
@@ -121,25 +121,25 @@ namespace ConfigAdvisor
 					{
 						if(hasRoute) 
 						{
-							icon = Resources.LoadIcon("radio_portable_route.png");
+							icon = Resources.LoadIcon(Resources.IMG_RADIO_PORTABLE_ROUTE);
 						}
 						else 
 						{
-							icon = Resources.LoadIcon("portable.png");
+							icon = Resources.LoadIcon(Resources.IMG_PORTABLE_RADIO);
 						}
 					}
 					else 
 					{
 						if(hasRoute) 
 						{
-							icon = Resources.LoadIcon("radio_mobile_route.png");
+							icon = Resources.LoadIcon(Resources.IMG_MOBILE_ROUTE);
 						}
 						else 
 						{
-							icon = Resources.LoadIcon("mobile.png");							
+							icon = Resources.LoadIcon(Resources.IMG_MOBILE_RADIO);							
 						}
 					}
-					store.AppendValues(r.DeviceName, r, icon, r.Type == RadioType.PORTABLE? true : false);					
+					store.AppendValues(r.DeviceName, r, icon, r.Type == RadioType.PORTABLE ? IS_PORTABLE : IS_MOBILE);					
 				}
 			}
 			catch(Exception)
@@ -230,7 +230,7 @@ namespace ConfigAdvisor
 								break;
 							case 3:
 							{
-								if(!route.IsThereAnyRouteForRadios(storeLocal, 1)) 
+								if(!route.IsThereAnyRouteForRadios(storeLocal, RADIO_POSITION)) 
 								{
 									labelErrorEndScreen.LabelProp = "<span foreground='red'>[Route was lost]</span>";
 									this.labelErrorEndScreen.Visible = true;
@@ -306,7 +306,7 @@ namespace ConfigAdvisor
 					buttonAddRoute.Sensitive = false;
 					buttonEditRoute.Sensitive = false;
 					buttonUpdateValues.Sensitive = false;
-					buttonNext.Sensitive = route.IsThereAnyRouteForRadios(storeLocal, 1);
+					buttonNext.Sensitive = route.IsThereAnyRouteForRadios(storeLocal, RADIO_POSITION);
 					entryRadioID.Sensitive = false;
 					entryNetID.Sensitive = false;
 					entryGrpNetID.Sensitive = false;
@@ -350,7 +350,7 @@ namespace ConfigAdvisor
                     SetIconView(iconviewRemoteRadios, storeRemote);
                     iconviewRemoteRadios.UnselectAll();
                     List<RadioInfo> radios = rc.GetNRadios(2,this.iconviewRadios1);
-                    this.buttonPortScan.Sensitive = (radios.Count < 2) ? false : true;					
+                    this.buttonPortScan.Sensitive = radios.Count >= 2;					
 					break;
 				
 				default:
@@ -508,13 +508,13 @@ namespace ConfigAdvisor
 							}
 							else
 							{
-								Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, "There is a radio with these information already. Please make sure its ID and Network ID don't match any other radio.");	
+								Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, Resources.MSG_SAME_RADIO);	
 							}
 						}
 					}
 					catch(OverflowException)
 					{
-						Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
+						Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, Resources.MSG_UPDATE_VALUES);
 					}
 					addRadioDlg.Destroy();
 				} );
@@ -574,13 +574,13 @@ namespace ConfigAdvisor
 				{
 					bool remote = (r.Type == RadioType.UNKNOWN);
 					bool hasRoute = r.RouteAdded;
-					this.buttonPing.Sensitive = remote ? false : true;
-					this.buttonPingRemote.Sensitive = remote ? true : false;
+					this.buttonPing.Sensitive = !remote;
+					this.buttonPingRemote.Sensitive = remote;
 					this.buttonMessage.Sensitive = remote ? false : hasRoute;                    
 					this.buttonGrpMessage.Sensitive = remote? false : hasRoute;
-					this.buttonUpdateValues1.Sensitive = remote ? true : false;
-					this.buttonUpdateValues1.Visible = remote ? true : false;
-                    this.buttonDelRadio.Sensitive = remote ? true : false;
+					this.buttonUpdateValues1.Sensitive = remote;
+					this.buttonUpdateValues1.Visible = remote;
+                    this.buttonDelRadio.Sensitive = remote;
                     eventboxID2.Visible = false;
 				}
 				else 
@@ -697,11 +697,11 @@ namespace ConfigAdvisor
 								}
 								else if((id != r.ID || netID != r.CaiNetworkID || grpNetID != r.CaiGroupNetworkID) && (rcRemote.RadioExists(Convert.ToString(id), netID.ToString()) || rc.RadioExists(Convert.ToString(id), netID.ToString())))
 								{
-									Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, "There is a radio with these information already. Please make sure its ID and Network ID don't match any other radio.");	
+									Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, Resources.MSG_SAME_RADIO);	
 								}
 								else
 								{
-									rcRemote.UpdateRadioInView(ref r, id, netID, grpNetID, 0);
+									rcRemote.UpdateRadioInView(ref r, id, netID, grpNetID, NAME_POSITION);
 									this.entryCaiIP1.Text = r.CaiIPAddress != null ? r.CaiIPAddress.ToString() : String.Empty;
 									iconviewRemoteRadios.UnselectAll();
 								}
@@ -709,7 +709,7 @@ namespace ConfigAdvisor
 						}
 						catch(OverflowException)
 						{
-							Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
+							Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, Resources.MSG_UPDATE_VALUES);
 						}
 						addRadioDlg.Destroy();
 					} );
@@ -798,7 +798,7 @@ namespace ConfigAdvisor
 				}
 				else 
 				{
-					List<RadioInfo> radiosWithRoute = route.LocalRadiosWithRoutes(storeLocal, 1);
+					List<RadioInfo> radiosWithRoute = route.LocalRadiosWithRoutes(storeLocal, RADIO_POSITION);
 					if(radiosWithRoute.Count == 0)
 					{
 						res = ResultRadiosToPing.ROUTE_LOST;
@@ -886,7 +886,7 @@ namespace ConfigAdvisor
 		/*This method removes a remote radio*/
         protected virtual void OnButtonDelRadioClicked (object sender, System.EventArgs e)
         {
-            ResponseType resp = Message.ShowMessage(MessageType.Question, "Del radio", ButtonsType.OkCancel, "Are you sure you want to delete this radio?");
+            ResponseType resp = Message.ShowMessage(MessageType.Question, "Del radio", ButtonsType.OkCancel, Resources.MSG_DEL_RADIO);
             if(resp == ResponseType.Ok) 
             {
                 RadioInfo ri = rc.GetSelectedRadio(this.iconviewRemoteRadios);
@@ -917,7 +917,7 @@ namespace ConfigAdvisor
 					}
 					else if(rcRemote.RadioExists(id, netID) || rc.RadioExists(id, netID))
 					{
-						Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, "There is a radio with these information already. Please make sure its ID and Network ID don't match any other radio.");
+						Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Close, Resources.MSG_SAME_RADIO);
 					}
 					else
 					{
@@ -934,7 +934,7 @@ namespace ConfigAdvisor
 		/*This method adds a radio to the store*/
         private void AddRadio(string id, string netID, string grpNetID, string name) 
         {
-        	Gdk.Pixbuf icon = Resources.LoadIcon("portable.png");
+        	Gdk.Pixbuf icon = Resources.LoadIcon(Resources.IMG_PORTABLE_RADIO);
             try
             {
                 int idInt = Convert.ToInt32(id);
@@ -947,7 +947,7 @@ namespace ConfigAdvisor
             catch(OverflowException)
             {
 				Gtk.Application.Invoke( delegate {
-              		Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, "The values that you entered are not valid. Please check their ranges with the CPS Tool.");
+              		Message.ShowMessage(MessageType.Error,"Update Values", ButtonsType.Close, Resources.MSG_UPDATE_VALUES);
 				} );
 			}
 		}
@@ -959,7 +959,7 @@ namespace ConfigAdvisor
 		protected virtual void OnButtonRefreshClicked (object sender, System.EventArgs e)
 		{
 			ResponseType res = Message.ShowMessage(MessageType.Info, "Config Advisor", ButtonsType.YesNo,
-			                       "You may lose radio information (CAI Network ID and CAI Group Network ID) when refreshing.\nDo you want continue?");
+			                       Resources.MSG_REFRESH_ADVISOR);
 			if(res == ResponseType.Yes) 
 			{
 				this.lastPage = notebookWizard.CurrentPage;
@@ -1003,16 +1003,16 @@ namespace ConfigAdvisor
 				{
 					Application.Invoke ( delegate 
 			        {
-						Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Ok, "It is necessary at least two radios in the same CAI Network to perform Port Connect.");
+						Message.ShowMessage(MessageType.Error, "Config Advisor", ButtonsType.Ok, Resources.MSG_PORT_CONNECT_NO_RADIOS);
 			        } );
 				}
 				else 
 				{
 					EventHandler EventParameter = delegate
 					{
-						PortScanDlg pingDlg = new PortScanDlg(host1, host2, caiIPRadio1, caiIPRadio2, caiIPReceiver1, caiIPReceiver2);
-						pingDlg.Run();
-						pingDlg.Destroy();					
+						PortScanDlg portScanDlg = new PortScanDlg(host1, host2, caiIPRadio1, caiIPRadio2, caiIPReceiver1, caiIPReceiver2);
+						portScanDlg.Run();
+						portScanDlg.Destroy();					
 					};
 					Gtk.Application.Invoke(EventParameter);
 				}
@@ -1062,7 +1062,7 @@ namespace ConfigAdvisor
 		protected virtual void OnButton8Clicked (object sender, System.EventArgs e)
 		{
 			ResponseType res = Message.ShowMessage(MessageType.Info, "Config Advisor", ButtonsType.YesNo,
-			                       "You may lose radio information (CAI Network ID and CAI Group Network ID) when refreshing.\nDo you want continue?");
+			                       Resources.MSG_REFRESH_ADVISOR);
 			if(res == ResponseType.Yes) 
 			{
 				this.lastPage = notebookWizard.CurrentPage;
@@ -1116,27 +1116,27 @@ namespace ConfigAdvisor
 					{
 						if(r.Type == RadioType.PORTABLE) 
 						{
-							icon = Resources.LoadIcon("radio_portable_route.png");							
+							icon = Resources.LoadIcon(Resources.IMG_RADIO_PORTABLE_ROUTE);							
 						}
 						else 
 						{
-							icon = Resources.LoadIcon("radio_mobile_route.png");
+							icon = Resources.LoadIcon(Resources.IMG_MOBILE_ROUTE);
 						}
 						r.RouteAdded = true;
-						rc.UpdateRadioInView(r, icon, 0, ICON_POSITION);
+						rc.UpdateRadioInView(r, icon, NAME_POSITION, ICON_POSITION);
 					}
 					else                     
 					{
 						if(r.Type == RadioType.PORTABLE) 
 						{
-							icon = Resources.LoadIcon("portable.png");							
+							icon = Resources.LoadIcon(Resources.IMG_PORTABLE_RADIO);							
 						}
 						else 
 						{
-							icon = Resources.LoadIcon("mobile.png");
+							icon = Resources.LoadIcon(Resources.IMG_MOBILE_RADIO);
 						}
 						r.RouteAdded = false;
-						rc.UpdateRadioInView(r, icon, 0, ICON_POSITION);
+						rc.UpdateRadioInView(r, icon, NAME_POSITION, ICON_POSITION);
 					}
 				}
 			} 
@@ -1172,11 +1172,11 @@ namespace ConfigAdvisor
 					store = storeLocal;
 					if(r.RouteAdded) 
 					{
-						icon = Resources.LoadIcon("radio_portable_route.png");
+						icon = Resources.LoadIcon(Resources.IMG_RADIO_PORTABLE_ROUTE);
 					}
 					else 
 					{
-						icon = Resources.LoadIcon("portable.png");
+						icon = Resources.LoadIcon(Resources.IMG_PORTABLE_RADIO);
 					}
 				}
 				else if(r.Type == RadioType.MOBILE) 
@@ -1184,17 +1184,17 @@ namespace ConfigAdvisor
 					store = storeLocal;
 					if(r.RouteAdded) 
 					{
-						icon = Resources.LoadIcon("radio_mobile_route.png");
+						icon = Resources.LoadIcon(Resources.IMG_MOBILE_ROUTE);
 					}
 					else 
 					{
-						icon = Resources.LoadIcon("mobile.png");
+						icon = Resources.LoadIcon(Resources.IMG_MOBILE_RADIO);
 					}
 				}
 				else if(r.Type == RadioType.UNKNOWN) 
 				{
 					store = storeRemote;
-					icon = Resources.LoadIcon("portable.png");
+					icon = Resources.LoadIcon(Resources.IMG_PORTABLE_RADIO);
 				}
 				
 				//If store is not null, append value on the store
@@ -1211,7 +1211,7 @@ namespace ConfigAdvisor
 			if(filedialog.Run() == (int)ResponseType.Accept) 
 			{
 				RadioController.SaveConfig(filedialog.Filename, storeLocal, storeRemote);
-				Message.ShowMessage(MessageType.Info, "Save", ButtonsType.Ok, "Configuration file was saved successfuly.");
+				Message.ShowMessage(MessageType.Info, "Save", ButtonsType.Ok, Resources.MSG_SAVE_CONFIG);
 			}
 			filedialog.Destroy();                        
 		}
@@ -1282,7 +1282,7 @@ namespace ConfigAdvisor
         {
 			Gtk.Application.Invoke(
 		                delegate {
-				WhatIsWrongDlg dlg = new WhatIsWrongDlg("There is no radio with route associated.\nPlease add a route for a local radio.");
+				WhatIsWrongDlg dlg = new WhatIsWrongDlg(Resources.MSG_RADIO_LOST_ROUTE);
 				dlg.Run();
 				dlg.Destroy();       
 				});    
@@ -1291,7 +1291,7 @@ namespace ConfigAdvisor
         {
 			Gtk.Application.Invoke(
 		                delegate {
-				WhatIsWrongDlg dlg = new WhatIsWrongDlg("This radio is not in the same CAI Network of the radio with route associated.");
+				WhatIsWrongDlg dlg = new WhatIsWrongDlg(Resources.MSG_IMPOSSIBLE_PING);
 				dlg.Run();
 				dlg.Destroy();       
 				});    

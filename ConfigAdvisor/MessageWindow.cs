@@ -193,9 +193,9 @@ namespace ConfigAdvisor
             // eventbox2 adding top fixed1
             fixed1.Add(eventbox2);
             // define position (x = 22, y = 214) in fixed1 thought FixedChild
-            Fixed.FixedChild w25117 = ((Fixed.FixedChild)(fixed1[eventbox2]));
-            w25117.X = 22;
-            w25117.Y = 214;
+            Fixed.FixedChild w19 = ((Fixed.FixedChild)(fixed1[eventbox2]));
+            w19.X = 22;
+            w19.Y = 214;
 
             // MessageWindow adding fixed1
             Add(fixed1);
@@ -261,8 +261,6 @@ namespace ConfigAdvisor
         /// <param name="groupMessage">True to send the message to a group</param>
         private void BuildScreen(RadioInfo selectedRadio, ListStore s1, ListStore s2, bool groupMessage)
         {
-            // Create a route controller
-            RouteController rCtrl = new RouteController();
             // Create a map to control comboRadio index
             map = new Dictionary<string, RadioInfo>();
             this.groupMessage = groupMessage;
@@ -352,7 +350,7 @@ namespace ConfigAdvisor
             // Check for empty message
             if (string.IsNullOrEmpty(entryMessage.Text.Trim()))
             {
-                Message.ShowMessage(this, MessageType.Error, "Empty message", ButtonsType.Ok, "Empty field.\nPlease write something.");
+                Message.ShowMessage(this, MessageType.Error, "Empty message", ButtonsType.Ok, Resources.MSG_EMPTY_FIELD);
                 entryMessage.Text = entryMessage.Text.Trim();
             }
             else
@@ -465,7 +463,7 @@ namespace ConfigAdvisor
                 {
                     entryGroupID.Text = entryGroupID.Text.Remove(0, 1);
                 }
-                else if (group > 16776415)
+                else if (group > Resources.MAX_GROUP_ID)
                 {
                     entryGroupID.Text = entryGroupID.Text.Remove(entryGroupID.Text.Length - 1, 1);
                 }

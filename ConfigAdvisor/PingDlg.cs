@@ -370,7 +370,7 @@ namespace ConfigAdvisor {
 			this.buttonCancel.Name = "buttonCancel";
 			this.buttonCancel.UseUnderline = true;
 			this.buttonCancel.Label = Catalog.GetString ("_Close");
-			this.AddActionWidget (this.buttonCancel, -6);
+			this.AddActionWidget (this.buttonCancel, Gtk.ResponseType.Cancel);
 			global::Gtk.ButtonBox.ButtonBoxChild w36 = ((global::Gtk.ButtonBox.ButtonBoxChild)(w34 [this.buttonCancel]));
 			w36.Position = 1;
 			w36.Expand = false;

@@ -78,17 +78,17 @@ namespace ConfigAdvisor
                 bool ret = false;
                 try
                 {
-                    IPEndPoint ip11 = new IPEndPoint(IPAddress.Parse(ip1), PORT_DEFAULT);
-                    IPEndPoint ip22 = new IPEndPoint(IPAddress.Parse(ip2), port);
+                    IPEndPoint thisEnd = new IPEndPoint(IPAddress.Parse(ip1), PORT_DEFAULT);
+                    IPEndPoint otherEnd = new IPEndPoint(IPAddress.Parse(ip2), port);
 
                     _thisEndUdpClient = new UdpClient(PORT_DEFAULT);
                     _otherEndUdpClient = new UdpClient(port);
 
                     byte[] bytes = Encoding.ASCII.GetBytes(RESPONSE);
-                    _otherEndUdpClient.Send(bytes, bytes.Length, ip11);
+                    _otherEndUdpClient.Send(bytes, bytes.Length, thisEnd);
                     
                     _thisEndUdpClient.Client.ReceiveTimeout = 10000;
-                    Byte[] receiveBytes = _thisEndUdpClient.Receive(ref ip11);
+                    Byte[] receiveBytes = _thisEndUdpClient.Receive(ref thisEnd);
 
                     ret = true;
                     for (int i = 0; i < receiveBytes.Length; i++)

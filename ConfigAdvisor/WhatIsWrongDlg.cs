@@ -78,7 +78,7 @@ namespace ConfigAdvisor
             buttonCancel.UseStock = true;
             buttonCancel.UseUnderline = true;
             buttonCancel.Label = "gtk-ok";
-            this.AddActionWidget(buttonCancel, -5);
+            this.AddActionWidget(buttonCancel, Gtk.ResponseType.Ok);
             Gtk.ButtonBox.ButtonBoxChild w18 = ((Gtk.ButtonBox.ButtonBoxChild)(w17[buttonCancel]));
             w18.Expand = false;
             w18.Fill = false;
