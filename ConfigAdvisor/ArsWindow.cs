@@ -275,7 +275,7 @@ namespace ConfigAdvisor
                 {   
                     this._arsThread.Abort();
                 }
-                this._arsThread = new Thread(s.DoIt);
+                this._arsThread = new Thread(s.SendQueries);
                 this._arsThread.Start();
             }
 
@@ -474,7 +474,7 @@ namespace ConfigAdvisor
             { 
             }
 
-            public void DoIt()
+            public void SendQueries()
             {
                 do
                 {

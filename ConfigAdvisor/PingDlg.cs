@@ -447,24 +447,24 @@ namespace ConfigAdvisor {
 			}
 			ObjectRequest reqCAIReceiver = new ObjectRequest(imageTemp, ipCAIReceiver, labelIPReceiver, imageOkReceiver, imageErrorReceiver, pbTemp);
 
-			if (reqLocal.DoIt() == IPStatus.Success) {
+			if (reqLocal.Ping() == IPStatus.Success) {
 				Gtk.Application.Invoke(delegate {
 					eventboxPingSender.Visible = false;
 				});
-				if (reqRadio1.DoIt() == IPStatus.Success) {
+				if (reqRadio1.Ping() == IPStatus.Success) {
 					Gtk.Application.Invoke(delegate {
 						eventboxPingSender.Visible = false;
 					});
-					if (reqCAIRadio1.DoIt() == IPStatus.Success) {
+					if (reqCAIRadio1.Ping() == IPStatus.Success) {
 						Gtk.Application.Invoke(delegate {
 							eventboxPingSender.Visible = false;
 						});
 						if (pingType != PingType.LOCAL_ROUTE) {
-							if (reqRadio2.DoIt() == IPStatus.Success) {	
+							if (reqRadio2.Ping() == IPStatus.Success) {	
 								Gtk.Application.Invoke(delegate {
 									eventboxPingSender.Visible = false;
 								});
-								if (reqCAIReceiver.DoIt() == IPStatus.Success) {
+								if (reqCAIReceiver.Ping() == IPStatus.Success) {
 									Gtk.Application.Invoke(delegate {
 										eventboxPingSender.Visible = false;
 									});
@@ -610,7 +610,7 @@ namespace ConfigAdvisor {
 				});
 			}
 
-			public IPStatus DoIt() {
+			public IPStatus Ping() {
 				IPStatus status = IPStatus.Unknown;
 
 				keepPinging = true;

@@ -16,7 +16,7 @@ namespace ConfigAdvisor
 		
 		protected class Conx 
 		{
-			private int[] port = { 4001, 4007, 4008, 4005, 4061, 4062, 4063, 4004, 4066, 4067, 4068, 4069, 67, 68 };
+			private int[] ports = { 4001, 4007, 4008, 4005, 4061, 4062, 4063, 4004, 4066, 4067, 4068, 4069, 67, 68 };
 			
 			public string Host1
             {
@@ -40,30 +40,30 @@ namespace ConfigAdvisor
                 this.Host2 = otherHostName;
             }
 
-            public void DoIt()
+            public void ConnectPorts()
             {
                 bool ret = false;
-                for (int i = 0; i < port.Length; i++)
+                for (int i = 0; i < ports.Length; i++)
                 {
                     try
                     {
                         if (_abort) break;
 
                         if(OnWorking != null)
-                            OnWorking(port[i], ret);
-                        ret = PortConnect(Host1, Host2, port[i]);
+                            OnWorking(ports[i], ret);
+                        ret = PortConnect(Host1, Host2, ports[i]);
                         if(OnResult != null)
-                            OnResult(port[i], ret);
+                            OnResult(ports[i], ret);
                     }
                     catch (SocketException e)
                     {
                         if (OnError != null)
-                            OnError(e, port[i]);
+                            OnError(e, ports[i]);
                     }
                     catch (Exception exc)
                     {
                         if (OnError != null)
-                            OnError(exc, port[i]);
+                            OnError(exc, ports[i]);
                     }
 
                     Thread.Sleep(200);
@@ -408,7 +408,7 @@ namespace ConfigAdvisor
 			
 			
 			portscan = new Thread(new ThreadStart(
-			                            conx.DoIt));
+			                            conx.ConnectPorts));
 			_threadAlive = true;
 			portscan.Start();
 			buttonStart.Sensitive = true;
