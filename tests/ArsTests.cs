@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Locating radios: 003's ArsController over 006's UdpSocket, and the ARS header rules it rests on.
+    // Locating radios: ArsController over UdpSocket, and the ARS header rules it rests on.
     public class ArsTests
     {
         internal static int FreePort()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // 002's DriverInstall run by its installer host, Mono's installutil, in a registry and PATH of the test's own.
+    // DriverInstall run by its installer host, Mono's installutil, in a registry and PATH of the test's own.
     public class DriverInstallTests
     {
         [Theory]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Util.Write/Read through a real message: 005's TMP text message as it crosses the air.
+    // Util.Write/Read through a real message: the TMP text message as it crosses the air.
     public class TmpMessageTests
     {
         [Theory]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    // 006's UdpSocket as a client of a server: connecting, talking, the server going away, disconnecting.
+    // UdpSocket as a client of a server: connecting, talking, the server going away, disconnecting.
     public class UdpSocketTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The input rules of 007's Util that the wizard's entries and routes rest on.
+    // The input rules of Util that the wizard's entries and routes rest on.
     public class UtilTests
     {
         [Theory]

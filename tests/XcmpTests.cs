@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    // 008's XCMP message parts that need no radio.
+    // XCMP message parts that need no radio.
     public class XcmpTests
     {
         [Fact]
