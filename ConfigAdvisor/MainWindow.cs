@@ -634,18 +634,18 @@ namespace ConfigAdvisor
 				radioID.Text = r.ID.ToString();
 				netID.Text = r.CaiNetworkID.ToString();
 				grpNetID.Text = r.CaiGroupNetworkID.ToString();
-				switch((int)r.Type) 
+				switch(r.Type) 
 				{
-					case (int)RadioType.UNKNOWN:
+					case RadioType.UNKNOWN:
 						radioType.Text = RadioType.UNKNOWN.ToString();
 						break;
-					case (int)RadioType.PORTABLE:
+					case RadioType.PORTABLE:
 						radioType.Text = RadioType.PORTABLE.ToString();
 						break;
-					case (int)RadioType.MOBILE:
+					case RadioType.MOBILE:
 						radioType.Text = RadioType.MOBILE.ToString();
 						break;
-					case (int)RadioType.REPEATER:
+					case RadioType.REPEATER:
 						radioType.Text = RadioType.REPEATER.ToString();
 						break;
 				}
@@ -1008,13 +1008,12 @@ namespace ConfigAdvisor
 				}
 				else 
 				{
-					EventHandler EventParameter = delegate
+					Gtk.Application.Invoke(delegate
 					{
 						PortScanDlg portScanDlg = new PortScanDlg(host1, host2, caiIPRadio1, caiIPRadio2, caiIPReceiver1, caiIPReceiver2);
 						portScanDlg.Run();
 						portScanDlg.Destroy();					
-					};
-					Gtk.Application.Invoke(EventParameter);
+					});
 				}
             }
 		}

@@ -232,8 +232,7 @@ namespace ConfigAdvisor
         {
             ShowInformation = null;
             // The event to perform the fill combo
-            EventHandler eventhandler = null;
-            eventhandler = delegate
+            EventHandler eventhandler = delegate
             {
                 BuildScreen(selectedRadio, s1, s2, groupMessage);
             };
