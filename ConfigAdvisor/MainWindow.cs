@@ -81,7 +81,7 @@ namespace ConfigAdvisor
 		private Gtk.ListStore CreateStore() 
 		{
 			Gtk.ListStore store = new Gtk.ListStore(typeof(string), typeof(RadioInfo), typeof(Gdk.Pixbuf), typeof(bool));
-			store.DefaultSortFunc = new Gtk.TreeIterCompareFunc(SortFunc);
+			store.SetSortFunc(TYPE_POSITION, new Gtk.TreeIterCompareFunc(SortFunc));
 			store.SetSortColumnId(TYPE_POSITION, Gtk.SortType.Ascending);
 			return store;
 		}
@@ -1160,11 +1160,11 @@ namespace ConfigAdvisor
 		private void LoadFromFile(string filename) 
 		{
 			List<RadioInfo> radios = RadioController.ReadConfig(filename);
-			ListStore store = null;
 			this.storeLocal.Clear();
             this.storeRemote.Clear();
 			foreach(RadioInfo r in radios) 
 			{
+				ListStore store = null;
 				Gdk.Pixbuf icon = null;
 				if(r.Type == RadioType.PORTABLE) 
 				{

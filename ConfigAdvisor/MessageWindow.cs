@@ -394,6 +394,7 @@ namespace ConfigAdvisor
                     }
                     catch (Exception)
                     {
+                        tmp.Disconnect();
                         Message.ShowMessage(MessageType.Error, "Send message", ButtonsType.Ok,
                             "Could not connect to a radio. Make sure there are radios connected to the computer.");
                     }

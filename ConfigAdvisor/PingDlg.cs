@@ -628,9 +628,9 @@ namespace ConfigAdvisor {
 
 				try {
 					result = PingIP(out status);
-				} catch (PingException) {
+				} catch (PingException e) {
 					keepPinging = false;
-					result = string.Empty;
+					result = e.GetBaseException().Message;
 				} finally {
 					// also when the ping thread is aborted: the animation stops
 					keepPinging = false;
@@ -658,7 +658,7 @@ namespace ConfigAdvisor {
 			}
 
 			private void AnimateProgressBar() {
-				int lastTime = 0;
+				int lastTime = Environment.TickCount;
 				GLib.Idle.Add(delegate {
 					pb.Sensitive = true;
 					
@@ -673,8 +673,10 @@ namespace ConfigAdvisor {
 
 			private string PingIP(out IPStatus status) {
 				string result = string.Empty;
-				Ping ping = new Ping();
-				PingReply reply = ping.Send(ip, TIMEOUT);
+				PingReply reply;
+				using (Ping ping = new Ping()) {
+					reply = ping.Send(ip, TIMEOUT);
+				}
 				status = reply.Status;
 
 				if (reply.Status != IPStatus.Success) {

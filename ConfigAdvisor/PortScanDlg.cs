@@ -97,6 +97,10 @@ namespace ConfigAdvisor
                             ret = false;
                     }
                 }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressAlreadyInUse)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
                     ret = false;
@@ -356,6 +360,9 @@ namespace ConfigAdvisor
             {
 	            conx.OnError -= conx_OnError;
 				conx.OnCloseThread -= conx_OnCloseThread;
+				conx.OnResult -= conx_OnResult;
+				conx.OnWorking -= conx_OnWorking;
+				conx.OnFinishWork -= conx_OnFinishWork;
             }
             CloseWindow(false);
             

@@ -147,7 +147,7 @@ namespace ConfigAdvisor
 				n = NumRadiosInView(view);
 				
 			// gets "n" radios	
-			for (int i = 0; i < n; i++, list.IterNext(ref iter))
+			for (int i = 0; i < list.IterNChildren() && radios.Count < n; i++, list.IterNext(ref iter))
 			{
 				r = (RadioInfo) list.GetValue(iter, storePosition);
 				
@@ -438,7 +438,6 @@ namespace ConfigAdvisor
 		public static void SaveConfig(string filename, Gtk.ListStore storeLocal, Gtk.ListStore storeRemote)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(List<RadioInfo>));
-			TextWriter writer = new StreamWriter(filename);
 			
 			RadioInfo r;
 			Gtk.TreeIter iter;
@@ -462,8 +461,15 @@ namespace ConfigAdvisor
 					} while(store.IterNext(ref iter)); // while has list
 				}
 			}
-			serializer.Serialize(writer, radios);
-			writer.Close();
+			TextWriter writer = new StreamWriter(filename);
+			try
+			{
+				serializer.Serialize(writer, radios);
+			}
+			finally
+			{
+				writer.Close();
+			}
 		}
 		
 		public static List<RadioInfo> ReadConfig(string filename)
@@ -479,9 +485,15 @@ namespace ConfigAdvisor
 				settings.DtdProcessing = DtdProcessing.Prohibit;
 				settings.XmlResolver = null;
 				XmlReader xmlReader = XmlReader.Create(reader, settings);
-				list = (List<RadioInfo>) deserializer.Deserialize(xmlReader);
-				xmlReader.Close();
-				reader.Close();
+				try
+				{
+					list = (List<RadioInfo>) deserializer.Deserialize(xmlReader);
+				}
+				finally
+				{
+					xmlReader.Close();
+					reader.Close();
+				}
 			}
 			return list;
 		}

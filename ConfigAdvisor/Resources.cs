@@ -68,11 +68,12 @@ namespace ConfigAdvisor
 		public static Pixbuf LoadIcon(string name)
 		{
 			Assembly assemblyCurr = Assembly.GetExecutingAssembly();
-			Stream imageStream    = assemblyCurr.GetManifestResourceStream(DIR_IMAGES + name);
-			
-			Pixbuf myImg = new Pixbuf(imageStream, 32, 32);
-			
-			return myImg;
+			using (Stream imageStream = assemblyCurr.GetManifestResourceStream(DIR_IMAGES + name))
+			{
+				Pixbuf myImg = new Pixbuf(imageStream, 32, 32);
+				
+				return myImg;
+			}
 		}
 		
 		

@@ -34,7 +34,10 @@ namespace ConfigAdvisor
         /// <param name="e">Arguments</param>
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _routeCache.Clear();
+            lock (_routeCache)
+            {
+                _routeCache.Clear();
+            }
         }
 
         /// <summary>
@@ -258,18 +261,21 @@ namespace ConfigAdvisor
         /// <returns></returns>
         private String[] RoutePrint()
         {    
-            // Verify if we already performed a route print in the last 5 seconds
-            if (this._routeCache.Count == 0)
+            lock (this._routeCache)
             {
-                // To split the result
-                string[] separator = new string[] { " " };
-                // Result of route print cmd
-                string result = Util.RoutePrint();
-                // Try to split the result
-                // Add to cache
-                this._routeCache.AddRange(result.Split(separator, StringSplitOptions.RemoveEmptyEntries));
+                // Verify if we already performed a route print in the last 5 seconds
+                if (this._routeCache.Count == 0)
+                {
+                    // To split the result
+                    string[] separator = new string[] { " " };
+                    // Result of route print cmd
+                    string result = Util.RoutePrint();
+                    // Try to split the result
+                    // Add to cache
+                    this._routeCache.AddRange(result.Split(separator, StringSplitOptions.RemoveEmptyEntries));
+                }
+                return this._routeCache.ToArray();
             }
-            return this._routeCache.ToArray();
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace DriverInstall
 			    {
 			        var subkeyNames = key.GetSubKeyNames();
 			        var apps = 	subkeyNames.Select(keyName => new {keyName, r = key.OpenSubKey(keyName)})
-						.Select(a => new {Application = a.r.GetValue("DisplayName")}).ToList();
+						.Select(a => { using (a.r) { return new {Application = a.r.GetValue("DisplayName")}; } }).ToList();
 					count = apps.FindAll(c => c.Application != null).FindAll(c => c.Application.ToString().Equals(applicationToCheck)).Count();
 			    }
 			}catch(Exception){}

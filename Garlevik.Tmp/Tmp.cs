@@ -167,8 +167,11 @@ namespace Garlevik.Tmp
 		
 		public void Disconnect()
 		{
-			_udp.Close();
-			_udp = null;
+			if (_udp != null)
+			{
+				_udp.Close();
+				_udp = null;
+			}
 		}
 		
 		public void SendAck(Message message)

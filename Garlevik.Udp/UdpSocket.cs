@@ -107,6 +107,7 @@ namespace Garlevik.Udp
             }
             catch (Exception)
             {
+                Disconnect();
                 throw;
             }
         }

@@ -40,7 +40,7 @@ namespace Garlevik
             uint delta = Convert.ToUInt32(strdelta, 0x10);
             uint v0 = encryptedSeed[0];
             uint v1 = encryptedSeed[1];
-            uint sum = 0xc6ef3720;
+            uint sum = delta * 0x20;
             uint k0 = key[0];
             uint k1 = key[1];
             uint k2 = key[2];
@@ -198,6 +198,14 @@ namespace Garlevik
                     startIndex += 4;
                     continue;
                 }
+                if (value is short)
+                {
+                    buffer = BitConverter.GetBytes((short) value);
+                    ReverseBytes(buffer, byteOrder);
+                    Array.Copy(buffer, 0, data, startIndex, 2);
+                    startIndex += 2;
+                    continue;
+                }
                 if (value is ushort)
                 {
                     buffer = BitConverter.GetBytes((ushort) value);
@@ -311,6 +319,10 @@ namespace Garlevik
 
         public static bool Compare(byte[] a, byte[] b)
         {
+            if (a.Length != b.Length)
+            {
+                return false;
+            }
             for (int i = 0; i < a.Length; i++)
             {
                 if (a[i] != b[i])

@@ -114,7 +114,10 @@ namespace Garlevik.Xcmp
         {
             byte[] payload = new byte[message.Length];
             message.Write(payload, 0);
-            _states[(ushort) (message.XcmpOpcode & 0x0FFF)] = state;
+            lock (_states)
+            {
+                _states[(ushort) (message.XcmpOpcode & 0x0FFF)] = state;
+            }
 
             XnlDataMessage xnlMessage = new XnlDataMessage();
             xnlMessage.XnlOpcode = (ushort) Xnl.XnlOpcode.XnlDataMsg;
@@ -174,7 +177,10 @@ namespace Garlevik.Xcmp
             message.Read(payload);
 
             object state;
-            _states.TryGetValue((ushort) (opcode & 0x0FFF), out state);
+            lock (_states)
+            {
+                _states.TryGetValue((ushort) (opcode & 0x0FFF), out state);
+            }
 
             XcmpRadioStatusReply statusReply = message as XcmpRadioStatusReply;
             if (statusReply != null && statusReply.Condition == StatusCondition.ReadRssi && OnRssiResult != null)

@@ -79,6 +79,7 @@ namespace Garlevik.Xnl
 			}
 			catch (Exception e)
 			{
+				_client.Close();
 				throw new Exceptions.XnlConnectionException("Connection failed", e);
 			}
 		}
@@ -120,7 +121,7 @@ namespace Garlevik.Xnl
 				Util.Write(message, buffer, 0, ByteOrder.BigEndian, true);
 				_stream.Write(buffer, 0, buffer.Length);
                 if (!_sentMessages.ContainsKey(message.TransactionId)
-                    && !(message is Messages.XnlDataMsgAck))
+                    && !(message is Messages.XnlDataMsgAck) && !(message is Messages.XnlDeviceMasterQuery))
                 {
                     message.SentCount = 1;
                     message.Callback = callback;
